@@ -138,7 +138,7 @@ namespace AvatarFreeFall
             m_bExitGame = false;
 
             // The world built by SwitchSimulation is cleaned up when the game exits.
-            this.Exiting += new EventHandler<EventArgs>(DemosGameExiting);
+            this.Exiting += DemosGameExiting;
 
             // Profilehelper timers are used in Update, so they are set up here first.
             Profilehelper.Init();

@@ -51,17 +51,23 @@ namespace AvatarFreeFall
             // Each extra physics thread is pinned to its own hardware thread: 1, 3 and 5.
             Space.ThreadManager.AddThread(a =>
             {
+#if XBOX
                 Thread.CurrentThread.SetProcessorAffinity(new int[] { 1 });
+#endif
             }, null);
 
             Space.ThreadManager.AddThread(a =>
             {
+#if XBOX
                 Thread.CurrentThread.SetProcessorAffinity(new int[] { 3 });
+#endif
             }, null);
 
             Space.ThreadManager.AddThread(a =>
             {
+#if XBOX
                 Thread.CurrentThread.SetProcessorAffinity(new int[] { 5 });
+#endif
             }, null);
 
             Game.Camera.Yaw = 0;

@@ -96,7 +96,7 @@ namespace Controllers
             // The field is set directly, not through JointsMode, so the motor activity set above
             // is left as it is.
             m_mode = JOINT_MODE.NONE;
-            m_playerIndex = Controllers.ControlManager.ActiveMenuIndex;
+            m_playerIndex = ControlManager.ActiveMenuIndex;
         }
 
         #endregion

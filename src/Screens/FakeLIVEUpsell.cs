@@ -13,7 +13,6 @@ using Renderer;
 
 using AvatarFreeFall;
 
-using ControlManager = GameplayComponents.ControlManager;
 
 namespace Screens
 {

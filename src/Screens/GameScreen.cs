@@ -1463,8 +1463,8 @@ namespace Screens
                 ColorScapes.ChangeSet();
                 GenerateWalls( currentPos, currentPos - sectionSize );
 
-                // Values 0 to 10 map to strategies. Spiral, Wave, CoreAndSplit and ZigZag each
-                // appear twice, so they are picked twice as often.
+                // Values 0 to 10 map to strategies. SporadicWall, Spiral, Wave, CoreAndSplit and ZigZag
+                // each appear twice, so they are picked twice as often.
                 int pathStrategy = RandomGen.GetRandInt( 0, 11);
 
                 SpawnStrategy strategy;
@@ -1472,7 +1472,7 @@ namespace Screens
                 {
                     case 0: strategy = new SporadicWallStrategy(); break;
                     case 1: strategy = new OffsetCoresStrategy(); break;
-                    case 2: strategy = new SporaticStrategy(); break;
+                    case 2: strategy = new SporadicWallStrategy(); break;
                     case 3: strategy = new SpiralStrategy(); break;
                     case 4: strategy = new WaveStrategy(); break;
                     case 5: strategy = new CoreAndSplitStrategy(); break;

@@ -19,7 +19,6 @@ using AvatarFreeFall;
 using SpawnStrategies;
 using Primitives3D;
 
-using ControlManager = GameplayComponents.ControlManager;
 using NetworkHandler = GameplayComponents.NetworkHandler;
 
 namespace Screens

@@ -31,7 +31,7 @@ namespace SelectionMenus
         {
             // The menu is popped before the game screen is created.
             ScreenStorage.PopScreen();
-            new LocalGameScreen(m_sim, m_pieceDrawer);
+            new LocalGameScreen(m_sim, m_pieceDrawer, -1);
         }
 
         public void OpenLiveGame()
