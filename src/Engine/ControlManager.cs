@@ -34,6 +34,11 @@ public static class ControlManager
     private static float[] m_vibration = new float[CONTROLLER_COUNT];
 
     /// <summary>
+    /// Where the keyboard is read from; tests hand in their own keys.
+    /// </summary>
+    internal static Func<KeyboardState> KeyboardSource = Keyboard.GetState;
+
+    /// <summary>
     /// The controller that drives the menus; -1 until one presses A or Start on the title screen.
     /// </summary>
     public static int ActiveMenuIndex { get; set; }
@@ -49,7 +54,7 @@ public static class ControlManager
     public static void UpdateInput(GameTime gameTime)
     {
         m_lastKeys = m_keys;
-        m_keys = Keyboard.GetState();
+        m_keys = KeyboardSource();
         float fade = VIBRATION_FADE * (float)gameTime.ElapsedGameTime.TotalSeconds;
         for (int i = 0; i < CONTROLLER_COUNT; i++)
         {
