@@ -67,7 +67,7 @@ namespace Screens
             //Draw opening text
 
             for (int ii = 0; ii < m_text.Count; ++ii)
-                SceneRenderer.DrawStringCentered(SceneRenderer.fonts.Arial, m_text[ii], SceneRenderer.GetCameraPosition() + new Vector2(0, -200 + 22.5f * ii), Color.Black, new Vector2(.75f, .75f));
+                SceneRenderer.DrawStringCentered(fonts.Arial, m_text[ii], SceneRenderer.GetCameraPosition() + new Vector2(0, -200 + 22.5f * ii), Color.Black, new Vector2(.75f, .75f));
         }//end Draw()
 
         public override void HandleInput(TimeTracker gameTime)

@@ -81,7 +81,7 @@ namespace Screens
             // Lines are 40 units apart, starting 200 above the camera: line 0 at -200, line 2 at
             // -120.
             for (int ii = 0; ii < m_text.Count; ++ii)
-                SceneRenderer.DrawStringCentered(SceneRenderer.fonts.Arial, m_text[ii], SceneRenderer.GetCameraPosition() + new Vector2(0, -200 + ii * 40), Color.Black);
+                SceneRenderer.DrawStringCentered(fonts.Arial, m_text[ii], SceneRenderer.GetCameraPosition() + new Vector2(0, -200 + ii * 40), Color.Black);
         }//end Draw()
 
         public override void HandleInput(TimeTracker gameTime)

@@ -211,11 +211,11 @@ namespace Screens
             {
                 // Slots are 200 apart starting at x = -300, with odd slots 30 lower for stagger:
                 // slot 0 at (-300, 130), slot 1 at (-100, 160).
-                SceneRenderer.DrawStringCentered(SceneRenderer.fonts.grin, m_joinText[ii], new Vector2(-300 + ii * 200, 130 + (ii % 2) * 30 - height), Color.Black);
-                SceneRenderer.DrawStringCentered(SceneRenderer.fonts.grin, m_scoreText[ii], new Vector2(-300 + ii * 200, 100 + (ii % 2) * 30 - height), Color.Black);
+                SceneRenderer.DrawStringCentered(fonts.grin, m_joinText[ii], new Vector2(-300 + ii * 200, 130 + (ii % 2) * 30 - height), Color.Black);
+                SceneRenderer.DrawStringCentered(fonts.grin, m_scoreText[ii], new Vector2(-300 + ii * 200, 100 + (ii % 2) * 30 - height), Color.Black);
                 if (m_allConnectedGamers[ii] != null && m_allConnectedGamers[ii].IsReady)
                 {
-                    SceneRenderer.DrawStringCentered(SceneRenderer.fonts.grin, "Ready", new Vector2(-300 + ii * 200, 130 + (ii % 2) * 30 + 30 - height), Color.Black);
+                    SceneRenderer.DrawStringCentered(fonts.grin, "Ready", new Vector2(-300 + ii * 200, 130 + (ii % 2) * 30 + 30 - height), Color.Black);
                 }
                 
             }
@@ -242,7 +242,7 @@ namespace Screens
                     m_readyButton.Position = new Vector2(-400, 220 - height);
                 }
                 m_readyButton.Draw(gameTime);
-                 SceneRenderer.DrawString(SceneRenderer.fonts.grin, m_startText, new Vector2(-400, 200 - height), Color.Black);
+                 SceneRenderer.DrawString(fonts.grin, m_startText, new Vector2(-400, 200 - height), Color.Black);
             }
 
             
@@ -251,11 +251,11 @@ namespace Screens
             {
                 m_changeCodeButton.Position = new Vector2(-150, 250 - height);
                 m_changeCodeButton.Draw(gameTime);
-                SceneRenderer.DrawString(SceneRenderer.fonts.grin, m_ChangeCodeText, new Vector2(-150, 230 - height), Color.Black);
+                SceneRenderer.DrawString(fonts.grin, m_ChangeCodeText, new Vector2(-150, 230 - height), Color.Black);
             }
 
-            SceneRenderer.DrawString(SceneRenderer.fonts.grin, m_curCodeText, new Vector2(-150, 200 - height), Color.Black);
-            SceneRenderer.DrawString(SceneRenderer.fonts.grin, m_errText, new Vector2(200, 200 - height), Color.Black);
+            SceneRenderer.DrawString(fonts.grin, m_curCodeText, new Vector2(-150, 200 - height), Color.Black);
+            SceneRenderer.DrawString(fonts.grin, m_errText, new Vector2(200, 200 - height), Color.Black);
 
             for (int ii = 0; ii < m_playerAvatars.Count; ++ii)
             {
