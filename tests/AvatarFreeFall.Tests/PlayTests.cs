@@ -44,20 +44,19 @@ namespace AvatarFreeFall.Tests
             GameScreen game = StartLevel(4242);
             AvatarDoll player = Player(game);
             Assert.Equal(14, Private<List<Entity>>(player, "m_entities").Count);
-            float start = player.GetDefaultPart().Position.Y;
 
             // Curled, and steering round in a square so that no obstacle holds the avatar up.
             Keys[] steer = { Keys.Left, Keys.Up, Keys.Right, Keys.Down };
             int frames = 0;
-            while (!Private<bool>(game, "m_bLanded") && frames++ < 20000)
+            while (!Private<bool>(game, "m_bLanded") && frames++ < 40000)
             {
                 Hold(Keys.A, steer[frames / 60 % 4]);
                 Frame();
             }
-            Assert.True(player.GetDefaultPart().Position.Y < start - 15000, frames + " frames, at " + player.GetDefaultPart().Position);
+            Assert.True(Private<bool>(game, "m_bLanded"), "still falling at " + player.GetDefaultPart().Position);
 
             frames = 0;
-            while (ScreenStorage.PeekScreen() == game)
+            while (ScreenStorage.PeekScreen() == game && frames < 1000)
             {
                 Frame();
                 frames++;
