@@ -248,9 +248,10 @@ namespace AvatarFreeFall
             // Translation must come after rotation so the camera turns about its own position.
             WorldMatrix *= Matrix.CreateTranslation(Position);
             ViewMatrix = Matrix.Invert(WorldMatrix);
-            // lastPos is the position from before the most recent set; e.g. a rise of 10 units
-            // turns yaw by -0.02 radians. The raw field is written, so no wrap is applied here.
+            // lastPos is the position at the previous Update; e.g. a rise of 10 units turns yaw
+            // by -0.02 radians. The raw field is written, so no wrap is applied here.
             yaw += (lastPos - Position).Y * 0.002f;
+            lastPos = pos;
         }
     }
 }

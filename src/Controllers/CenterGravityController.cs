@@ -138,8 +138,8 @@ namespace Controllers
                 
                 angle = VectorTools.GetAngleFromVector(new Vector2(centerOfMass.Z - goalCenter.Z, centerOfMass.Y - goalCenter.Y));
                 angle -= MathHelper.PiOver2;
-                // The pitch servo is stepped by the sign of the yaw error as well; the pitch angle
-                // computed just above does not feed into it.
+                // The pitch servo is stepped the same way by the sign of its own error.
+                dif = angle - m_motor1.Settings.Servo.Goal;
                 m_motor1.Settings.Servo.Goal += Math.Sign(dif) * gameTime.FractionOfSecond * 2;
             }
             else

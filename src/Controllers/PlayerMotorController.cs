@@ -74,14 +74,14 @@ namespace Controllers
                 // Buttons give 0 or 1, while triggers and stick halves give a 0..1 amount; each
                 // stick axis is split into two one-sided controls by clamping the opposite sign to
                 // 0.
-                case CONTROL_TYPES.A: activateVal = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.A) ? 1 : 0); break;
-                case CONTROL_TYPES.B: activateVal = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.B) ? 1 : 0); break;
-                case CONTROL_TYPES.X: activateVal = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.X) ? 1 : 0); break;
-                case CONTROL_TYPES.Y: activateVal = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.Y) ? 1 : 0); break;
-                case CONTROL_TYPES.LB: activateVal = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.LeftShoulder) ? 1 : 0); break;
-                case CONTROL_TYPES.RB: activateVal = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.RightShoulder) ? 1 : 0); break;
-                case CONTROL_TYPES.LS: activateVal = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.LeftStick) ? 1 : 0); break;
-                case CONTROL_TYPES.RS: activateVal = (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.RightStick) ? 1 : 0); break;
+                case CONTROL_TYPES.A: activateVal = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.A) ? 1 : 0); break;
+                case CONTROL_TYPES.B: activateVal = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.B) ? 1 : 0); break;
+                case CONTROL_TYPES.X: activateVal = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.X) ? 1 : 0); break;
+                case CONTROL_TYPES.Y: activateVal = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.Y) ? 1 : 0); break;
+                case CONTROL_TYPES.LB: activateVal = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.LeftShoulder) ? 1 : 0); break;
+                case CONTROL_TYPES.RB: activateVal = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.RightShoulder) ? 1 : 0); break;
+                case CONTROL_TYPES.LS: activateVal = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.LeftStick) ? 1 : 0); break;
+                case CONTROL_TYPES.RS: activateVal = (ControlManager.HoldingButton(ControlManager.ActiveMenuIndex, Buttons.RightStick) ? 1 : 0); break;
                 case CONTROL_TYPES.LT: activateVal = ControlManager.TriggerVal(ControlManager.ActiveMenuIndex, Buttons.LeftTrigger); break;
                 case CONTROL_TYPES.RT: activateVal = ControlManager.TriggerVal(ControlManager.ActiveMenuIndex, Buttons.RightTrigger); break;
                 case CONTROL_TYPES.LS_LEFT: activateVal = Math.Max(0, -ControlManager.LeftStick(ControlManager.ActiveMenuIndex).X); break;

@@ -98,9 +98,9 @@ namespace GameplayComponents
 
         public static Color GetColor()
         {
-            // Each call returns the next colour along the active row. A row holds width colours,
-            // so at most width calls between ChangeSet calls stay inside that palette.
-            return m_colors[m_iActiveSet * width + (m_iCurrentIndex++)];
+            // Each call returns the next colour of the active row in the shuffled order, and
+            // starts that order again after width calls.
+            return m_colors[m_iActiveSet * width + indexOrder[(m_iCurrentIndex++) % width]];
         }
 
         

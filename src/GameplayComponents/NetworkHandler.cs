@@ -496,7 +496,7 @@ namespace GameplayComponents
                 }
                 // GetState reports Lobby until the real state returns to Lobby after a reset,
                 // which hides a leftover Playing state from the last round.
-                if (m_bWaitingLobbyState && GetState() == NetworkSessionState.Lobby)
+                if (m_bWaitingLobbyState && GetPureState() == NetworkSessionState.Lobby)
                 {
                     m_bWaitingLobbyState = false;
                 }

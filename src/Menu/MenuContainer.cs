@@ -39,7 +39,7 @@ namespace Menu
         public void SetRenderScale()
         {
             // Collects the widest item width and the total height: items of 120x30 and 80x40 give
-            // 120x70. The sprite is then always scaled to 200x200 and tinted red.
+            // 120x70. The sprite is scaled to that and tinted red.
             Vector2 vec = new Vector2();
             vec.X = 0;
             vec.Y = 0;
@@ -50,7 +50,6 @@ namespace Menu
                 vec.Y += m_menuItems[i].Size.Y;
             }
 
-            vec = new Vector2(200f, 200f);
             m_spr.SurfaceScale = vec;
 
             m_spr.Color = Microsoft.Xna.Framework.Color.Red;

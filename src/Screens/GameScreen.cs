@@ -664,8 +664,11 @@ namespace Screens
             }
             Profilehelper.StartTimer( ProfileTypes.PROF_DRAWOBS2 );
             // Flushes the last run. instanceHandle is null here if no run matched.
-            instanceHandle.Draw( m_sim.Game.Camera.ViewMatrix, m_sim.Game.Camera.ProjectionMatrix, m_sim.Game.Camera.Position, false );
-            instanceHandle.ClearList();
+            if( instanceHandle != null )
+            {
+                instanceHandle.Draw( m_sim.Game.Camera.ViewMatrix, m_sim.Game.Camera.ProjectionMatrix, m_sim.Game.Camera.Position, false );
+                instanceHandle.ClearList();
+            }
             Profilehelper.EndTimer( ProfileTypes.PROF_DRAWOBS2 );
 
             Profilehelper.EndTimer( ProfileTypes.PROF_DRAWOBS );
@@ -1228,7 +1231,7 @@ namespace Screens
                                     }
                                 }
                                 // If there is no one still going
-                                if( m_iWatchingPlayer == myindex )
+                                if( m_iWatchingPlayer == i )
                                 {
                                     for( int j = 0; j < m_playerRep.Count; j++ )
                                     {

@@ -193,6 +193,7 @@ namespace Screens
             m_joinSprites = new List<SpriteInstance>();
             m_connectionSprites = new List<SpriteInstance>();
             m_joinTexts = new List<string>();
+            m_iIndex2 = 0;
             for (int x = 0; x < num; x++)
             {
                 m_joinSprites.Add(TextureContainer.GetSprite("images/buttonTex", new Vector2(), 100));

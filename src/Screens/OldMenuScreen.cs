@@ -131,9 +131,12 @@ namespace Screens
                 }
 
                 // Once any second gamer is present the game starts; until then the session must be
-                // pumped each frame so joins and events are handled.
+                // pumped each frame so joins and events are handled. The game screen plays without
+                // this session, so it is left here.
                 if (networkSession.AllGamers.Count > 1)
                 {
+                    networkSession.Dispose();
+                    networkSession = null;
                     ScreenStorage.PopScreen("");
                     new GameScreen(currentSimulation, null); 
                 }

@@ -673,6 +673,12 @@ namespace Shapes
 
 
 
+            // The placeholder box, if the constructor made one, leaves the space and the drawer.
+            foreach (Entity old in m_entities)
+            {
+                m_world.Space.Remove(old);
+                m_world.Game.ModelDrawer.Remove(old);
+            }
             m_entities = ents;
 
             foreach (Entity entt in m_entities)

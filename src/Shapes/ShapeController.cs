@@ -143,7 +143,7 @@ namespace Shapes
             for (int i = 0; i < m_entities.Count; ++i)
             {
                 // Constraints are taken out of the space before the entity that holds them.
-                foreach (TwoEntityConstraint c in m_entities[i].Constraints)
+                foreach (TwoEntityConstraint c in new List<EntitySolverUpdateable>(m_entities[i].Constraints))
                     sim.Space.Remove(c);
                 sim.Space.Remove(m_entities[i]);
                 dictionary.Remove(m_entities[i]);

@@ -67,7 +67,6 @@ namespace SpawnStrategies
                 float theta = 0.0f;
                 for (int startPoint = 0; startPoint < points.Count - 1; )
                 {
-                    theta = 0;
                     // Target height is the midpoint of the current segment, e.g. Y values 100 and
                     // 80 give 90.
                     heightOffset = (points[startPoint] + points[startPoint + 1]).Y / 2;

@@ -87,7 +87,7 @@ namespace SpawnStrategies
                 // the course.
                 sideDevPath[sideDevPath.Count - 1] = new Vector3(sideDevPath.Last().X, endHeight, sideDevPath.Last().Z);
                 pathPosition = 0; //index into widePath
-                heightPosition = startHeight; //where we are along the path
+                heightPosition = sideDevPath[0].Y; //where we are along the path, from its first point
                 heightPosition -= randSideSpace; // spacing from top
                 while (heightPosition > endHeight)
                 {

@@ -24,6 +24,11 @@ namespace BEPUphysicsDrawer.Models
             displayed.Add(objectToDisplay);
         }
 
+        public void Remove(object objectToDisplay)
+        {
+            displayed.Remove(objectToDisplay);
+        }
+
         public void Clear()
         {
             displayed.Clear();
