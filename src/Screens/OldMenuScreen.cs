@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using Avatar;
 using Renderer;
 using GameplayComponents;
 using Microsoft.Xna.Framework;
@@ -112,10 +114,11 @@ namespace Screens
                         JoinSession();
                     else
                     {
-                        // Solo play pops this screen and starts a game screen with no session.
+                        // Solo play pops this screen and starts a game screen with no session, for
+                        // the menu controller's avatar.
                         ScreenStorage.PopScreen("");
                         RandomGen.Init();
-                        new GameScreen(currentSimulation, null); 
+                        new GameScreen(currentSimulation, new List<AvatarHandler> { new AvatarHandler(ControlManager.ActiveMenuIndex) }); 
                     }
                 }
             }
@@ -138,7 +141,7 @@ namespace Screens
                     networkSession.Dispose();
                     networkSession = null;
                     ScreenStorage.PopScreen("");
-                    new GameScreen(currentSimulation, null); 
+                    new GameScreen(currentSimulation, new List<AvatarHandler> { new AvatarHandler(ControlManager.ActiveMenuIndex) }); 
                 }
                 else
                 {

@@ -1,9 +1,12 @@
+using System.Collections.Generic;
+using System.Reflection;
 using GameplayComponents;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Screens;
+using Shapes;
 using Xunit;
 using static AvatarFreeFall.Tests.GameDriver;
 
@@ -14,30 +17,54 @@ namespace AvatarFreeFall.Tests
     /// </summary>
     public class NetworkTests
     {
+        /// <summary>
+        /// The paid, signed-in host creates a LIVE game from the menu, the guests join it and
+        /// the host presses Start. Returns the guests' sessions and the game screen.
+        /// </summary>
+        private static GameScreen HostAGame(List<NetworkSession> guests, params string[] names)
+        {
+            Guide.IsTrialMode = false;
+            SignedInGamer.SignIn("Host", PlayerIndex.One);
+            // Paid: the menu has no Purchase item.
+            ToMainMenu();
+            Choose(1);
+            Top<LIVEGameScreen>();
+            Choose(1);
+            Top<LIVELobby>();
+
+            for (int i = 0; i < names.Length; i++)
+            {
+                SignedInGamer guest = SignedInGamer.SignIn(names[i], PlayerIndex.Two + i);
+                guests.Add(NetworkSession.Join(NetworkSession.Find(NetworkSessionType.PlayerMatch, new[] { guest }, null)[0]));
+            }
+            Frame(true);
+            Assert.Equal(1 + names.Length, NetworkHandler.PlayerCount);
+
+            Press(Keys.Enter);
+            for (int i = 0; i < 400 && !(ScreenStorage.PeekScreen() is GameScreen); i++)
+                Frame();
+            Assert.True(Private<bool>(Top<GameScreen>(), "m_bNetworked"));
+            return Top<GameScreen>();
+        }
+
+        private static void LeaveLIVE(List<NetworkSession> sessions)
+        {
+            if (NetworkHandler.IsNetworked)
+                NetworkHandler.Disconnect();
+            foreach (NetworkSession session in sessions)
+                session.Dispose();
+            Gamer.SignedIn.Clear();
+            Guide.IsTrialMode = true;
+        }
+
         [Fact]
         public void AHostCreatesAGamePlaysWithAGuestAndReadsTheGuestsPackets()
         {
-            NetworkSession guestSession = null;
-            Guide.IsTrialMode = false;
-            SignedInGamer.SignIn("Host", PlayerIndex.One);
+            List<NetworkSession> guests = new List<NetworkSession>();
             try
             {
-                // Paid: the menu has no Purchase item.
-                ToMainMenu();
-                Choose(1);
-                Top<LIVEGameScreen>();
-                Choose(1);
-                Top<LIVELobby>();
-
-                SignedInGamer guest = SignedInGamer.SignIn("Guest", PlayerIndex.Two);
-                guestSession = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.PlayerMatch, new[] { guest }, null)[0]);
-                Frame(true);
-                Assert.Equal(2, NetworkHandler.PlayerCount);
-
-                Press(Keys.Enter);
-                for (int i = 0; i < 400 && !(ScreenStorage.PeekScreen() is GameScreen); i++)
-                    Frame();
-                Assert.True(Private<bool>(Top<GameScreen>(), "m_bNetworked"));
+                HostAGame(guests, "Guest");
+                NetworkSession guestSession = guests[0];
 
                 // The guest's machine sends one frame of its fall, as NetworkHandler.SendData lays
                 // it out for a gamer who is not the host.
@@ -68,11 +95,102 @@ namespace AvatarFreeFall.Tests
             }
             finally
             {
-                NetworkHandler.Disconnect();
-                if (guestSession != null)
-                    guestSession.Dispose();
-                Gamer.SignedIn.Clear();
-                Guide.IsTrialMode = true;
+                LeaveLIVE(guests);
+            }
+        }
+
+        [Fact]
+        public void ASpectatorWhoseWatchedPlayerLeavesWatchesARemainingOne()
+        {
+            List<NetworkSession> guests = new List<NetworkSession>();
+            try
+            {
+                GameScreen game = HostAGame(guests, "Leaver", "Stayer");
+                // This machine spectates, as after joining in progress; no one left is still
+                // falling (no packet has come), and it watches the first guest.
+                List<AvatarDoll> players = Private<List<AvatarDoll>>(game, "m_playerRep");
+                players[0] = null;
+                typeof(GameScreen).GetField("m_iWatchingPlayer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, 1);
+
+                guests[0].Dispose();
+                Frame();
+                Frame(true);
+
+                Assert.Null(players[1]);
+                Assert.Equal(2, Private<int>(game, "m_iWatchingPlayer"));
+            }
+            finally
+            {
+                LeaveLIVE(guests);
+            }
+        }
+
+        [Fact]
+        public void AGuestJoinsTheChosenGameOfANewSearchAndAResetWaitsForTheLobby()
+        {
+            List<NetworkSession> hosts = new List<NetworkSession>();
+            try
+            {
+                Guide.IsTrialMode = false;
+                SignedInGamer.SignIn("Player", PlayerIndex.One);
+                for (int i = 0; i < 3; i++)
+                    hosts.Add(NetworkSession.Create(NetworkSessionType.PlayerMatch, new[] { SignedInGamer.SignIn("Host" + i, PlayerIndex.Two + i) }, 4, 0, null));
+
+                // Browse to the third game and back out; two games close before the next search.
+                ToMainMenu();
+                Choose(1);
+                Press(Keys.A);
+                Press(Keys.Down);
+                Press(Keys.Down);
+                Press(Keys.B);
+                hosts[1].Dispose();
+                hosts[2].Dispose();
+                Press(Keys.A);
+                Press(Keys.A);
+                Top<LIVELobby>();
+                Assert.False(NetworkHandler.IsHost);
+
+                // The host plays on while this machine resets its lobby state.
+                hosts[0].StartGame();
+                NetworkHandler.ResetLobbyState();
+                NetworkHandler.Update(false);
+                Assert.Equal(NetworkSessionState.Playing, NetworkHandler.GetPureState());
+                Assert.Equal(NetworkSessionState.Lobby, NetworkHandler.GetState());
+
+                hosts[0].EndGame();
+                NetworkHandler.Update(false);
+                hosts[0].StartGame();
+                Assert.Equal(NetworkSessionState.Playing, NetworkHandler.GetState());
+            }
+            finally
+            {
+                LeaveLIVE(hosts);
+            }
+        }
+
+        [Fact]
+        public void TheOldMenuLeavesItsSessionWhenASecondGamerJoinsAndPlays()
+        {
+            NetworkSession guestSession = null;
+            try
+            {
+                SignedInGamer.SignIn("Host", PlayerIndex.One);
+                ToMainMenu();
+                ScreenStorage.PopScreen();
+                new OldMenuScreen(Sim);
+                Press(Keys.A);
+
+                SignedInGamer guest = SignedInGamer.SignIn("Guest", PlayerIndex.Two);
+                guestSession = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, new[] { guest }, null)[0]);
+                Frame();
+                Frame();
+
+                Top<GameScreen>();
+                Assert.Empty(NetworkSession.Find(NetworkSessionType.SystemLink, new[] { guest }, null));
+            }
+            finally
+            {
+                LeaveLIVE(guestSession == null ? new List<NetworkSession>() : new List<NetworkSession> { guestSession });
             }
         }
     }
