@@ -19,7 +19,7 @@ namespace AvatarFreeFall.Tests
         /// <summary>
         /// Starts the level with this code from the setup screen.
         /// </summary>
-        private static GameScreen StartLevel(int code)
+        internal static GameScreen StartLevel(int code)
         {
             ToMainMenu();
             ScreenStorage.PopScreen();

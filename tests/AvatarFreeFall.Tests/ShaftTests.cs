@@ -23,15 +23,6 @@ namespace AvatarFreeFall.Tests
     /// </summary>
     public class ShaftTests
     {
-        private static GameScreen StartLevel(int code)
-        {
-            ToMainMenu();
-            ScreenStorage.PopScreen();
-            new LocalGameScreen(Sim, new RandomPieceDrawer(Sim.Game), code);
-            Press(Keys.Enter);
-            return Top<GameScreen>();
-        }
-
         private static T Static<T>(string field)
         {
             return (T)typeof(ColorScapes).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -57,7 +48,7 @@ namespace AvatarFreeFall.Tests
         [Fact]
         public void ABlockingPathTurnsEachObstacleFurtherWhenItFacesTheCore()
         {
-            GameScreen game = StartLevel(808);
+            GameScreen game = PlayTests.StartLevel(808);
             List<Vector3> points = new List<Vector3> { new Vector3(0, 300, 0), new Vector3(0, 200, 0), new Vector3(0, 100, 0) };
             for (int seed = 0; ; seed++)
             {
@@ -79,7 +70,7 @@ namespace AvatarFreeFall.Tests
         [Fact]
         public void ZigZagRingsStartOnTheZigZagBelowItsFirstPoint()
         {
-            GameScreen game = StartLevel(909);
+            GameScreen game = PlayTests.StartLevel(909);
             RandomGen.Init(3);
             List<Vector3> rings = new List<Vector3>();
             new ZigZagStrategy().GeneratePath(new List<Vector3> { new Vector3(0, 2000, 0), new Vector3(0, 0, 0) }, rings, 2000, 500,
@@ -93,7 +84,7 @@ namespace AvatarFreeFall.Tests
         [Fact]
         public void AFrameWithNoObstacleInSightStillDraws()
         {
-            GameScreen game = StartLevel(1212);
+            GameScreen game = PlayTests.StartLevel(1212);
             AvatarDoll player = Private<List<AvatarDoll>>(game, "m_playerRep")[0];
             foreach (Entity part in Private<List<Entity>>(player, "m_entities"))
                 part.Position += new Vector3(0, 100000, 0);
