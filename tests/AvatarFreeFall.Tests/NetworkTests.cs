@@ -171,7 +171,7 @@ namespace AvatarFreeFall.Tests
         [Fact]
         public void TheOldMenuLeavesItsSessionWhenASecondGamerJoinsAndPlays()
         {
-            NetworkSession guestSession = null;
+            List<NetworkSession> guests = new List<NetworkSession>();
             try
             {
                 SignedInGamer.SignIn("Host", PlayerIndex.One);
@@ -181,7 +181,7 @@ namespace AvatarFreeFall.Tests
                 Press(Keys.A);
 
                 SignedInGamer guest = SignedInGamer.SignIn("Guest", PlayerIndex.Two);
-                guestSession = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, new[] { guest }, null)[0]);
+                guests.Add(NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, new[] { guest }, null)[0]));
                 Frame();
                 Frame();
 
@@ -190,7 +190,7 @@ namespace AvatarFreeFall.Tests
             }
             finally
             {
-                LeaveLIVE(guestSession == null ? new List<NetworkSession>() : new List<NetworkSession> { guestSession });
+                LeaveLIVE(guests);
             }
         }
     }
