@@ -110,9 +110,9 @@ namespace SpawnStrategies
 
                     if (m_facesCore)
                     {
-                        // Yawing by the ring angle before the shared tilt makes every piece
+                        // Yawing by the ring angle after the shared tilt makes every piece
                         // present the same face toward the axis.
-                        new_entity.OrientationMatrix = (BEPUphysics.MathExtensions.Matrix3X3.CreateFromAxisAngle(new Vector3(0, 1, 0), angle) * m_defaultOrientation);
+                        new_entity.OrientationMatrix = (m_defaultOrientation * BEPUphysics.MathExtensions.Matrix3X3.CreateFromAxisAngle(new Vector3(0, 1, 0), angle));
                     }
                     else
 

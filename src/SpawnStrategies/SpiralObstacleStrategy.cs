@@ -130,7 +130,7 @@ namespace SpawnStrategies
                     {
                         // The shape turns with its angle, so every obstacle shows the same face
                         // toward the path.
-                        e.OrientationMatrix = Matrix3X3.CreateFromAxisAngle( new Vector3( 0, 1, 0 ), randCircle) * m_defaultOrientation;
+                        e.OrientationMatrix = m_defaultOrientation * Matrix3X3.CreateFromAxisAngle( new Vector3( 0, 1, 0 ), randCircle);
                     }
                     else
                     {

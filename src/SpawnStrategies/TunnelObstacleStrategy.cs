@@ -67,7 +67,6 @@ namespace SpawnStrategies
                 ShapeInstanceHandler inst = new ShapeInstanceHandler((byte)0, rend);
                 inst.Color = ColorScapes.GetColor();
                 float radius = RandomGen.GetRand(minCoreRadius, maxCoreRadius);
-                radius = minCoreRadius;
                 while (y > points.Last().Y)
                 {
                     float angleOffset = 0;
@@ -95,7 +94,7 @@ namespace SpawnStrategies
                             // to the axis. In the else branch, all six share one world
                             // orientation.
                             ent.OrientationMatrix =
-                                Matrix3X3.CreateFromAxisAngle(new Vector3(0, 1, 0), angleOffset) * m_defaultOrientation;
+                                m_defaultOrientation * Matrix3X3.CreateFromAxisAngle(new Vector3(0, 1, 0), angleOffset);
                         }
                         else
                         {
