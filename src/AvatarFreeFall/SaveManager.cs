@@ -57,9 +57,14 @@ namespace AvatarFreeFall
                     reader = new BinaryReader(storage.OpenFile(
                         "AvatarWithoutAChuteSave", FileMode.Open, FileAccess.Read));
 
-                    LoadState(reader);
-
-                    reader.Close();
+                    try
+                    {
+                        LoadState(reader);
+                    }
+                    finally
+                    {
+                        reader.Close();
+                    }
                 }
                 else
                 {
