@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Avatar;
 
 using GameplayComponents;
 
@@ -79,7 +78,7 @@ namespace Screens
             RandomGen.Init();
             // Random code, replaced when the caller passes a levelNum of 0 or more; -1 keeps the
             // random one.
-            levelCode = RandomGen.GetRandInt(0, 100000);
+            levelCode = RandomGen.GetRandInt(0, GameScreen.MAX_LEVELID);
 
             if (levelNum >= 0)
                 levelCode = levelNum;
@@ -135,7 +134,7 @@ namespace Screens
             NetworkHandler.IsLoading = true;
             NetworkHandler.Update(false);
 
-            m_projMatrix = Matrix.CreatePerspectiveFieldOfView((float)Math.PI / 4, SceneRenderer.GetScreenDim().X / SceneRenderer.GetScreenDim().Y, 0.1f, 10000);
+            m_projMatrix = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, SceneRenderer.GetScreenDim().X / SceneRenderer.GetScreenDim().Y, 0.1f, 10000);
 
             m_camPos = new Vector3(0, 0, -13);
             m_viewMatrix = Matrix.CreateLookAt(m_camPos, new Vector3(0, 0, 0), Vector3.Up);
@@ -261,8 +260,7 @@ namespace Screens
             {
                 for (int jj = 0; jj < m_jointModifiers[ii].Count; ++jj)
                 {
-                    var tempList = m_jointModifiers[ii];
-                    tempList[jj] += gameTime.FractionOfSecond * m_jointSpeedMods[ii][jj];
+                    m_jointModifiers[ii][jj] += gameTime.FractionOfSecond * m_jointSpeedMods[ii][jj];
                 }//end for
 
                 if (m_playerAvatars[ii] != null && m_playerAvatars[ii].IsReady)
@@ -361,7 +359,7 @@ namespace Screens
             {
                 // Ends false when the cached slots no longer match the session's count or members,
                 // which triggers a rebuild.
-                bool different = true;
+                bool unchanged = true;
 
                 int connectedGamers = 0;
                 for (int ii = 0; ii < m_allConnectedGamers.Count; ++ii)
@@ -372,23 +370,23 @@ namespace Screens
 
                 if (connectedGamers != NetworkHandler.PlayerCount)
                 {
-                    different = false;
+                    unchanged = false;
                 }//end if
-                if (different == true)
+                if (unchanged == true)
                 {
 
                     for (int ii = 0; ii < m_allConnectedGamers.Count; ++ii)
                     {
                         if (m_allConnectedGamers != null && m_allConnectedGamers[ii] != null && !NetworkHandler.AllGamers.Contains(m_allConnectedGamers[ii]))
                         {
-                            different = false;
+                            unchanged = false;
 
                             break;
                         }//end if
                     }//end for
                     }//end if
                     
-                if (different == false)
+                if (unchanged == false)
                     SetConnectedPlayers();
 
                 // A negative value means no code has arrived from the host yet.

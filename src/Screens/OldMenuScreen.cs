@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Avatar;
 using AvatarFreeFall;
 using System.IO;
 
@@ -20,7 +19,7 @@ namespace Screens
     /// </summary>
     public class OldMenuScreen : Screen
     {
-        const int maxGamers = 4;
+        const int maxLocalGamers = 4;
 
         PacketWriter packetWriter = new PacketWriter();
         PacketReader packetReader = new PacketReader();
@@ -162,7 +161,7 @@ namespace Screens
             {
                 // Create a new session.
                 networkSession = NetworkSession.Create(NetworkSessionType.SystemLink,
-                                                       maxGamers,
+                                                       maxLocalGamers,
                                                        16);
 
                 HookSessionEvents();
@@ -181,7 +180,7 @@ namespace Screens
                 // Search for sessions.
                 using (AvailableNetworkSessionCollection availableSessions =
                              NetworkSession.Find(NetworkSessionType.SystemLink,
-                                                 maxGamers, null))
+                                                 maxLocalGamers, null))
                 {
                     // Zero results leave networkSession null, so the menu stays on the selection
                     // view.

@@ -1,0 +1,10 @@
+// Stands in for the Xbox-only namespace Microsoft.Xna.Framework.Storage. The game names it in
+// using lines but uses none of its types (saves go through System.IO.IsolatedStorage), so it only
+// needs to exist.
+
+namespace Microsoft.Xna.Framework.Storage
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
