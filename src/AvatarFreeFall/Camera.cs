@@ -231,17 +231,17 @@ namespace AvatarFreeFall
 
                 var position = entityToChase.BufferedStates.InterpolatedStates.Position + desiredCameraOffset;
 
-                var offset = WorldMatrix.Backward;
+                var backward = WorldMatrix.Backward;
                 RayCastResult result;
                 // The ray runs backward from the target point; a hit pulls the camera in to T so
                 // geometry does not sit between it and the target.
-                if (entityToChase.Space.RayCast(new Ray(position, offset), distanceToTarget, rayCastFilter, out result))
+                if (entityToChase.Space.RayCast(new Ray(position, backward), distanceToTarget, rayCastFilter, out result))
                 {
-                    Position = position + offset * result.HitData.T;
+                    Position = position + backward * result.HitData.T;
                 }
                 else
                 {
-                    Position = position + offset * distanceToTarget;
+                    Position = position + backward * distanceToTarget;
                 }
             }
 

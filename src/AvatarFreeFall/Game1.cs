@@ -129,10 +129,10 @@ namespace AvatarFreeFall
             Graphics.PreferredBackBufferHeight = screenHeight;
             Graphics.PreferredBackBufferWidth = screenWidth;
             // The aspect ratio comes from the chosen buffer: 1280 / 720 = 1.778 or 1024 / 768 =
-            // 1.333. .7853982 radians is pi / 4, a 45 degree vertical field of view, with near
-            // plane .1 and far plane 10000.
+            // 1.333. The vertical field of view is pi / 4 (45 degrees), with near plane .1 and far
+            // plane 10000.
             Camera = new Camera(Vector3.Zero, 10f, 0f, 0f, 
-                                Matrix.CreatePerspectiveFieldOfView(.7853982f,(float)screenWidth / (float)screenHeight, .1f, 10000));
+                                Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4,(float)screenWidth / screenHeight, .1f, 10000));
 
             // The flag is static, so it outlives any one Game1 and is cleared for this instance.
             m_bExitGame = false;
@@ -224,10 +224,10 @@ namespace AvatarFreeFall
             {
                 // Add returns null for updateables it has no line display for. For those it
                 // accepts, drawing follows whether the constraint is active.
-                BEPUphysicsDrawer.Lines.LineDisplayObjectBase temp = ConstraintDrawer.Add(currentSimulation.Space.Solver.SolverUpdateables[i]);
-                if (temp != null)
+                BEPUphysicsDrawer.Lines.LineDisplayObjectBase lineDisplay = ConstraintDrawer.Add(currentSimulation.Space.Solver.SolverUpdateables[i]);
+                if (lineDisplay != null)
                 {
-                    temp.IsDrawing = currentSimulation.Space.Solver.SolverUpdateables[i].IsActive;
+                    lineDisplay.IsDrawing = currentSimulation.Space.Solver.SolverUpdateables[i].IsActive;
                 }
             }
 

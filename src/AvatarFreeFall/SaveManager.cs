@@ -86,13 +86,13 @@ namespace AvatarFreeFall
         /// Newest favourites go to the front. A duplicate returns false and leaves the file
         /// unwritten.
         /// </summary>
-        public static bool AddFavorite(int i)
+        public static bool AddFavorite(int levelCode)
         {
-            if (m_favorites.Contains(i))
+            if (m_favorites.Contains(levelCode))
             {
                 return false;
             }
-            m_favorites.Insert(0, i);
+            m_favorites.Insert(0, levelCode);
             SaveData();
             return true;
         }

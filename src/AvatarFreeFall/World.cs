@@ -89,11 +89,11 @@ namespace AvatarFreeFall
         public virtual void Update(TimeTracker gameTime)
         {
 
-            long tickTime = System.Diagnostics.Stopwatch.GetTimestamp();
+            long startTime = System.Diagnostics.Stopwatch.GetTimestamp();
             Space.Update();
-            long tickTime2 = System.Diagnostics.Stopwatch.GetTimestamp();
+            long endTime = System.Diagnostics.Stopwatch.GetTimestamp();
             // Stopwatch ticks are divided by Frequency to get seconds for this step.
-            accumulatedPhysicsTime += (tickTime2 - tickTime) / (double)System.Diagnostics.Stopwatch.Frequency;
+            accumulatedPhysicsTime += (endTime - startTime) / (double)System.Diagnostics.Stopwatch.Frequency;
 
             accumulatedPhysicsFrames += 1;
             previousTimeMeasurement += gameTime.FractionOfSecond;

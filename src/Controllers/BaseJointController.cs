@@ -34,9 +34,9 @@ namespace Controllers
             m_world = sim;
             // The joint anchor is the midpoint. For example, pos1 (0,2,0) and pos2 (0,0,0) give
             // (0,1,0).
-            Vector3 offset = (pos1 + pos2) * 0.5f;
+            Vector3 anchor = (pos1 + pos2) * 0.5f;
 
-            m_joint = new BallSocketJoint( e1, e2, offset);
+            m_joint = new BallSocketJoint( e1, e2, anchor);
             m_world.Space.Add( m_joint);
 
             m_visualRep = new Primitives3D.SpherePrimitive( sim.Game.GraphicsDevice, 0.3f);

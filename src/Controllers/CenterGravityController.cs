@@ -22,12 +22,12 @@ namespace Controllers
         /// <summary>
         /// Servo motor for pitch
         /// </summary>
-        RevoluteMotor m_motor1;
+        RevoluteMotor m_pitchServo;
 
         /// <summary>
         /// Servo motor for yaw
         /// </summary>
-        RevoluteMotor m_motor2;
+        RevoluteMotor m_yawServo;
 
         /// <summary>
         /// Entity whose direction we want our center of gravity to align with. As he goes up/down, our center of gravity will move forward/backward
@@ -59,8 +59,8 @@ namespace Controllers
             // at the origin.
             m_jointGoal = j;
             m_entities = new List<Entity>();
-            m_motor1 = m1;
-            m_motor2 = m2;
+            m_pitchServo = m1;
+            m_yawServo = m2;
             m_goal = desiredCenter;
             m_dir = direction;
         }
@@ -121,7 +121,7 @@ namespace Controllers
                 // angle of zero.
                 angle -= MathHelper.PiOver2;
 
-                float dif = angle - m_motor2.Settings.Servo.Goal;
+                float dif = angle - m_yawServo.Settings.Servo.Goal;
                 // Inside a 0.1 radian dead zone the sideways tilt of the goal decides the push
                 // direction, so the yaw servo keeps moving instead of settling.
                 if (MathHelper.Distance(dif, 0) < .1f)
@@ -134,18 +134,18 @@ namespace Controllers
 
                 // The goal moves at a fixed rate of 2 radians per second toward the target; only
                 // the sign of the error is used, not its size.
-                m_motor2.Settings.Servo.Goal += Math.Sign(dif) * gameTime.FractionOfSecond * 2;
+                m_yawServo.Settings.Servo.Goal += Math.Sign(dif) * gameTime.FractionOfSecond * 2;
                 
                 angle = VectorTools.GetAngleFromVector(new Vector2(centerOfMass.Z - goalCenter.Z, centerOfMass.Y - goalCenter.Y));
                 angle -= MathHelper.PiOver2;
                 // The pitch servo is stepped the same way by the sign of its own error.
-                dif = angle - m_motor1.Settings.Servo.Goal;
-                m_motor1.Settings.Servo.Goal += Math.Sign(dif) * gameTime.FractionOfSecond * 2;
+                dif = angle - m_pitchServo.Settings.Servo.Goal;
+                m_pitchServo.Settings.Servo.Goal += Math.Sign(dif) * gameTime.FractionOfSecond * 2;
             }
             else
             {//Keep looking at center if we are upside down
                 // Upside down, the yaw servo is snapped back to center instead of stepped.
-                m_motor2.Settings.Servo.Goal = 0;
+                m_yawServo.Settings.Servo.Goal = 0;
             }
         }
     }

@@ -73,9 +73,8 @@ namespace Controllers
                 if (m_iTimer < m_times[i])
                 {
                     //Get the fraction it is between the last one and the next one.
-                    float frac = ((float)(m_iTimer - m_times[i - 1])) / ((float)(m_times[i] - m_times[i - 1]));
-                    Vector3 ret = m_angles[i - 1] + frac * (m_angles[i] - m_angles[i - 1]);
-                    return ret;
+                    float frac = (m_iTimer - m_times[i - 1]) / (float)(m_times[i] - m_times[i - 1]);
+                    return m_angles[i - 1] + frac * (m_angles[i] - m_angles[i - 1]);
                 }
             }
             // Also reached when only the starting key exists, since its last mark is 0.

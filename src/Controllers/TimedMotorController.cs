@@ -47,8 +47,7 @@ namespace Controllers
                     // If m_iTimer is below the first time, i - 1 is -1 and the list index fails,
                     // so the first keyframe needs time 0.
                     float t = (m_iTimer - m_times[i - 1]) / (float)(m_times[i] - m_times[i - 1]);
-                    float val = m_angles[i - 1] + t * (m_angles[i] - m_angles[i - 1]);
-                    m_motor.Settings.Servo.Goal = val;
+                    m_motor.Settings.Servo.Goal = m_angles[i - 1] + t * (m_angles[i] - m_angles[i - 1]);
                     break;
                 }
             }
