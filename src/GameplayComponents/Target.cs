@@ -33,7 +33,7 @@ namespace GameplayComponents
 
         private ShapeInstanceHandler m_instanceHandler;
         private ISpace m_space;
-        private bool m_enabled2;
+        private bool m_bInSpace;
         #endregion
 
         #region Performance flags
@@ -49,7 +49,7 @@ namespace GameplayComponents
 
 
         /// <summary>
-        /// The cylinder is kinematic and starts outside the physics space until Enabled2 adds it.
+        /// The cylinder is kinematic and starts outside the physics space until setting InSpace adds it.
         /// </summary>
         public Target(World sim, ShapeInstanceHandler instanceHandler, Vector3 pos, float pitch, float scoreVal, float size)
         {
@@ -153,17 +153,17 @@ namespace GameplayComponents
                 return m_bEnabled;
             }
         }
-        public bool Enabled2
+        public bool InSpace
         {
-            get { return m_enabled2; }
+            get { return m_bInSpace; }
             // Adds or removes the body only when the value changes, so the space never gets a
             // double add or remove.
             set
             {
-                if (value != m_enabled2)
+                if (value != m_bInSpace)
                 {
-                    m_enabled2 = value;
-                    if (m_enabled2)
+                    m_bInSpace = value;
+                    if (m_bInSpace)
                     {
                         m_space.Add(m_obj);
                     }

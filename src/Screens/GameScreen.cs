@@ -78,8 +78,8 @@ namespace Screens
         private string m_scoreText = "Score: ";
         private StringBuilder m_scoreString;
 
-        private string m_avgVel = "Speed Multiplier : x";
-        private StringBuilder m_avgYVelString;
+        private string m_scoreMultText = "Speed Multiplier : x";
+        private StringBuilder m_scoreMultString;
         private List<SoundEffect> m_point;
         private SoundEffect m_hit;
         private List<SoundEffect> m_oof;
@@ -282,9 +282,7 @@ namespace Screens
 
                     m_playerRep.Add( new AvatarDoll( m_sim, m_sim.Game.Camera.Position, m_sim.Game ,m_AvatarHandlers[i], ControlManager.ActiveMenuIndex ) );
 
-                    Entity rep = m_playerRep[i].GetDefaultPart( );
-
-                    ( (Box)rep ).AngularDamping = 1;
+                    m_playerRep[i].GetDefaultPart( ).AngularDamping = 1;
                 }
             }
             
@@ -333,7 +331,7 @@ namespace Screens
             GenerateWorld( worldCode );
 
             m_scoreString = new StringBuilder( "", 30 );
-            m_avgYVelString = new StringBuilder( "", 30 );
+            m_scoreMultString = new StringBuilder( "", 30 );
             m_iScore = 0;
             m_scoreString.Remove( 0, m_scoreString.Length );
             m_scoreString.Append( m_scoreText );
@@ -441,7 +439,7 @@ namespace Screens
                                               300,
                                               600,
                                               0,
-                                              (float)( Math.PI * 2 ),
+                                              MathHelper.TwoPi,
                                               new Vector2( 0, 0 ),
                                               5,
                                               50,
@@ -477,7 +475,7 @@ namespace Screens
             return new Vector3( );
         }
 
-        public void SetCamPitchRoll( float speed )
+        public void SetCamFieldOfView( float speed )
         {
             speed = Math.Abs( speed );
             // Above 90 speed, the FOV widens by 0.25 rad for every 75 units over 90. This happens
@@ -541,16 +539,16 @@ namespace Screens
             float avgSpeed = Math.Abs(m_playerRep[myindex].GetAverageVel().Y);
             // The camera backs off in proportion to speed, with a minimum of 25 units. Example: at
             // speed 200, 0.5 * max(25, 60) = 30 units behind.
-            Vector3 Camera = m_playerRep[myindex].GetDefaultPart().Position + GetCamShake(avgSpeed) - cam.Forward * .5f * Math.Max(25, 30 * Math.Abs(avgSpeed)/100);
-            cam.Position = Camera;
+            Vector3 camPos = m_playerRep[myindex].GetDefaultPart().Position + GetCamShake(avgSpeed) - cam.Forward * .5f * Math.Max(25, 30 * Math.Abs(avgSpeed)/100);
+            cam.Position = camPos;
 
 
-            SetCamPitchRoll(avgSpeed);
+            SetCamFieldOfView(avgSpeed);
             // Blur strength rises above speed 50 and bottoms out at 0.1 once speed reaches 212.
             // Example: at 140 speed, 1 - 90/180 = 0.5.
             SceneRenderer.SetRadialBlurOpt( Math.Max( 0.1f, 1f - ( Math.Max( 50, avgSpeed ) - 50 ) / 180f ), avgSpeed / 3000f );
 
-            GeometricPrimitive.MoveLight( Camera );
+            GeometricPrimitive.MoveLight( camPos );
             GeometricPrimitive.UpdateGlow( gameTime );
             if(m_pauseMenu != null)
             {
@@ -560,7 +558,7 @@ namespace Screens
             if( !bSpectating )
             {
                 SceneRenderer.DrawString( fonts.CarbonSmall, m_scoreString, new Vector2( -SceneRenderer.GetScreenDim().X * 0.4f, 150 ), Color.Black, new Vector2( 1, 1 ), 100f );
-                SceneRenderer.DrawString( fonts.CarbonSmall, m_avgYVelString, new Vector2( -SceneRenderer.GetScreenDim().X * 0.4f, 200 ), Color.Black, new Vector2( 1, 1 ), 100f );
+                SceneRenderer.DrawString( fonts.CarbonSmall, m_scoreMultString, new Vector2( -SceneRenderer.GetScreenDim().X * 0.4f, 200 ), Color.Black, new Vector2( 1, 1 ), 100f );
                 
             }
             m_sprCenter.Position = SceneRenderer.GetCameraPosition();
@@ -820,8 +818,7 @@ namespace Screens
         public void SetColor()
         {
             RayCastResult result;
-            bool b = m_sim.Space.RayCast( new Ray( m_sim.Game.Camera.Position, m_sim.Game.Camera.Forward ), out result );
-            if( b )
+            if( m_sim.Space.RayCast( new Ray( m_sim.Game.Camera.Position, m_sim.Game.Camera.Forward ), out result ) )
             {
                 EntityCollidable collidable = result.HitObject as EntityCollidable;
                 if( collidable.Entity != m_sim.Ground )
@@ -980,9 +977,9 @@ namespace Screens
                     float newScoreMult = GetScoreMult(snapAvgVel);
                     if( newScoreMult != m_prevScoreMult )
                     {
-                        m_avgYVelString.Remove( 0, m_avgYVelString.Length );
-                        m_avgYVelString.Append( m_avgVel );
-                        m_avgYVelString.Append( GetScoreMult( snapAvgVel ) );
+                        m_scoreMultString.Remove( 0, m_scoreMultString.Length );
+                        m_scoreMultString.Append( m_scoreMultText );
+                        m_scoreMultString.Append( GetScoreMult( snapAvgVel ) );
                     }
 
                     m_prevScoreMult = newScoreMult;
@@ -1087,7 +1084,7 @@ namespace Screens
                             m_obstaclesSorted[m_prevEnabledObstacleIndexes[i]].Enabled = false;
                         }
                     }
-                    for( int i = 0; i < m_enabledObstacleIndexes.Count; i++ ) // Enable all current enabled itemDistances
+                    for( int i = 0; i < m_enabledObstacleIndexes.Count; i++ ) // Enable all current enabled obstacles
                     {
                         m_obstaclesSorted[m_enabledObstacleIndexes[i]].Enabled = true;
                     }
@@ -1123,16 +1120,16 @@ namespace Screens
                     {
                         if( !m_enabledTargetIndexes.Contains( m_prevEnabledTargetIndexes[i] ) ) // not subsequently activated
                         {
-                            m_targets[m_prevEnabledTargetIndexes[i]].Enabled2 = false;
+                            m_targets[m_prevEnabledTargetIndexes[i]].InSpace = false;
                         }
                     }
 
                     for( int i = 0; i < m_enabledTargetIndexes.Count; i++ ) // Activate all current targets
                     {
-                        if( !m_targets[m_enabledTargetIndexes[i]].Enabled2 && m_playerRep[myindex] != null )
+                        if( !m_targets[m_enabledTargetIndexes[i]].InSpace && m_playerRep[myindex] != null )
                         {
                             m_targets[m_enabledTargetIndexes[i]].SetCollisionActivator( m_playerRep[myindex] );
-                            m_targets[m_enabledTargetIndexes[i]].Enabled2 = true;
+                            m_targets[m_enabledTargetIndexes[i]].InSpace = true;
                         }
                     }
                     temp = m_enabledTargetIndexes; // Switch m_enabledTargets and m_prevEnabledTargets
