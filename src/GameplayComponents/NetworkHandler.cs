@@ -1,9 +1,3 @@
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Net;
-using System.Collections.Generic;
-using System.Linq;
-using System;
 #region Using Statements
 using System;
 using System.Collections.Generic;
@@ -255,10 +249,10 @@ namespace GameplayComponents
             {
                 if (gameStarted)
                 {
-                    uint num = reader.ReadUInt32();
+                    uint counter = reader.ReadUInt32();
                     // Stale or repeated packets (counter not newer) skip their ended flag and end
                     // time. Those fields are still read past in the else branch.
-                    if (num > sendingData.numSend)
+                    if (counter > sendingData.numSend)
                     {
                         sendingData.hasEnded = reader.ReadBoolean();
                         // Ending from a remote flag is ignored during roughly the first 1000
@@ -290,10 +284,10 @@ namespace GameplayComponents
                         // The sender writes the body block only when its counter divides by
                         // SKIP_FRAMES, so the same test decides whether it is present. A block
                         // already applied from a newer counter is not overwritten.
-                        if (num % SKIP_FRAMES == 0 && num > sendingData.numSendImportant)
+                        if (counter % SKIP_FRAMES == 0 && counter > sendingData.numSendImportant)
                         {
                             sendingData.isUnimportant = true;
-                            sendingData.numSendImportant = num;
+                            sendingData.numSendImportant = counter;
                             for (int i = 0; i < sendingData.positions.Count; ++i)
                             {
                                 sendingData.positions[i] = reader.ReadVector3();
@@ -314,9 +308,9 @@ namespace GameplayComponents
                             sendingData.isLoaded = true;
                         }
                         // A stale packet stops after the body block. Nothing that follows is read.
-                        if (num > sendingData.numSend)
+                        if (counter > sendingData.numSend)
                         {
-                            sendingData.numSend = num;
+                            sendingData.numSend = counter;
                             sendingData.ParticlesGen.Clear();
                             // The sender writes the count as a byte, so the list wraps past 255.
                             byte particleCount = reader.ReadByte();
@@ -529,12 +523,10 @@ namespace GameplayComponents
             try
             {
                 // Refresh the list of sessions.
-                AvailableNetworkSessionCollection availableSessions;
-                availableSessions = NetworkSession.Find(
+                m_availableSessions = NetworkSession.Find(
                                         AVAILTYPE,
                                         GetGamers(),
                                         null);
-                m_availableSessions = availableSessions;
             }
             catch (Exception) { }
         }

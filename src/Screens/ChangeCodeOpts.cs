@@ -41,7 +41,7 @@ namespace Screens
             {
                 m_menu.AddItem("Select from Favorites", LoadFavs);
             }
-            m_menu.AddItem("Manually Enter Code", ManualControl);
+            m_menu.AddItem("Manually Enter Code", ManualEntry);
             m_menu.AddItem("Cancel", Cancel);
 
         }
@@ -64,7 +64,7 @@ namespace Screens
         {
             ScreenStorage.PopScreen("");
         }
-        public void ManualControl() {
+        public void ManualEntry() {
             new ManualCodeEntry(m_pieceDrawer);
         }
         

@@ -86,7 +86,7 @@ namespace Screens
         List<GeometricPrimitive> m_primsLib;
 
 
-        CylinderPrimitive m_wallCube;
+        CylinderPrimitive m_wallCylinder;
         Color m_wallColor1;
         Color m_wallColor2;
         float m_colorChangePerc;
@@ -114,7 +114,7 @@ namespace Screens
             m_camPos = new Vector3(0,0,0);
             m_worldMatrices = new List<Matrix>();
             m_colors = new List<Color>();
-            m_wallCube = new CylinderPrimitive(m_game.GraphicsDevice);
+            m_wallCylinder = new CylinderPrimitive(m_game.GraphicsDevice);
             m_wallColor1 = GenColor();
             m_wallColor2 = GenColor();
             m_colorChangePerc = 0;
@@ -179,7 +179,7 @@ namespace Screens
             {
                 m_prims[i].Draw(m_worldMatrices[i], m_viewMatrix, m_projMatrix, m_colors[i], m_camPos);
             }
-            m_wallCube.Draw(m_wallMatrix, m_viewMatrix, m_projMatrix, new Color(m_wallColor1.ToVector3()*(1-m_colorChangePerc) + m_wallColor2.ToVector3()*m_colorChangePerc), m_camPos);
+            m_wallCylinder.Draw(m_wallMatrix, m_viewMatrix, m_projMatrix, new Color(m_wallColor1.ToVector3()*(1-m_colorChangePerc) + m_wallColor2.ToVector3()*m_colorChangePerc), m_camPos);
         }
     }
 }

@@ -13,8 +13,8 @@ namespace Screens
         RandomPieceDrawer m_pieceDrawer;
         SpriteInstance m_bg;
         string m_text;
-        int index;
-        public GenericErrScreen(int controllerIndex, string s, Game1 game)
+        int m_iControllerIndex;
+        public GenericErrScreen(int controllerIndex, string message, Game1 game)
             : base(false, false, false)
         {
             // Creates its own piece drawer instead of sharing one, so its animation starts fresh.
@@ -23,8 +23,8 @@ namespace Screens
             m_bg = TextureContainer.GetSprite("images/menuBg", SceneRenderer.GetCameraPosition(), 0);
             m_bg.SurfaceScale = SceneRenderer.GetScreenDim() * .9f;
             m_bg.FlatColor = true;
-            index = controllerIndex;
-            m_text = s + "\n\nPress A to Continue";
+            m_iControllerIndex = controllerIndex;
+            m_text = message + "\n\nPress A to Continue";
         }
 
         public override void Draw(TimeTracker gameTime)
@@ -40,7 +40,7 @@ namespace Screens
         public override void HandleInput(TimeTracker gameTime)
         {
             // Only the controller passed to the constructor can dismiss the screen.
-            if (ControlManager.PressedActivate(index) || ControlManager.PressedStart(index))
+            if (ControlManager.PressedActivate(m_iControllerIndex) || ControlManager.PressedStart(m_iControllerIndex))
             {
                 ScreenStorage.PopScreen("ErrorOccured");
             }

@@ -24,15 +24,15 @@ namespace Screens
         private bool m_bIsCreatingServer;
 
         /// <summary>
-        /// m_iIndex1 is not read in this class; m_iIndex2 is the highlighted row in the server
-        /// list.
+        /// m_iIndex1 is not read in this class; m_iSelectedServer is the highlighted row in the
+        /// server list.
         /// </summary>
         private int m_iIndex1;
-        private int m_iIndex2;
+        private int m_iSelectedServer;
 
         // states drawing
         private RandomPieceDrawer m_pieceDrawer;
-        private Menu.SelectionMenu m_menu1;           // Menu when shit is live
+        private Menu.SelectionMenu m_menu;            // Menu when shit is live
         private List<SpriteInstance> m_joinSprites;   // For finding games
         private List<SpriteInstance> m_connectionSprites;
         private List<string> m_joinTexts;
@@ -54,16 +54,16 @@ namespace Screens
             m_bg.SurfaceScale = SceneRenderer.GetScreenDim() * .9f;
             m_bg.FlatColor = true;
 
-            m_menu1 = new Menu.SelectionMenu();
-            m_menu1.AddItem("Find Game", FindGame);
-            m_menu1.AddItem("Create Game", CreateGame);
-            m_menu1.AddItem("Create Invite-Only Game",CreatePrivateGame);
-            m_menu1.AddItem("Return to Menu", Cancel);
-            m_menu1.Offset = new Vector2(-200, -100);
-            m_menu1.Scale = .7f;
+            m_menu = new Menu.SelectionMenu();
+            m_menu.AddItem("Find Game", FindGame);
+            m_menu.AddItem("Create Game", CreateGame);
+            m_menu.AddItem("Create Invite-Only Game",CreatePrivateGame);
+            m_menu.AddItem("Return to Menu", Cancel);
+            m_menu.Offset = new Vector2(-200, -100);
+            m_menu.Scale = .7f;
 
             m_iIndex1 = 0;
-            m_iIndex2 = 0;
+            m_iSelectedServer = 0;
 
             m_errorMsg = "";
         }
@@ -72,12 +72,12 @@ namespace Screens
         {
             m_pieceDrawer.Draw(gameTime);
             m_bg.Draw(gameTime);
-            m_menu1.Draw(gameTime);
+            m_menu.Draw(gameTime);
             if (m_bIsBrowsingServers)
             {
                 // The list scrolls so the selected row always sits at y = 30, with the others 50
                 // apart above and below it.
-                float y = -m_iIndex2 * 50 + 30;
+                float y = -m_iSelectedServer * 50 + 30;
                 for (int x = 0; x < m_joinSprites.Count; x++)
                 {
                     m_joinSprites[x].Position = new Vector2(180, y + x * 50);
@@ -87,7 +87,7 @@ namespace Screens
                     if (m_joinSprites[x].Position.Y > -150 && m_joinSprites[x].Position.Y < 250)
                     {
                         float scale = .5f;
-                        if (x == m_iIndex2)
+                        if (x == m_iSelectedServer)
                             scale = .8f;
                         m_joinSprites[x].WidthScale = m_joinSprites[x].GetSpriteImage().Width * scale;
                         m_joinSprites[x].Draw(gameTime);
@@ -119,7 +119,7 @@ namespace Screens
         public override void HandleInput(TimeTracker gameTime)
         {
             if (!m_bIsCreatingServer && !m_bIsBrowsingServers)
-                m_menu1.HandleInput(gameTime);
+                m_menu.HandleInput(gameTime);
             else if (m_bIsBrowsingServers)
             {
                 if (ControlManager.PressedButton(ControlManager.ActiveMenuIndex, Buttons.B))
@@ -129,20 +129,20 @@ namespace Screens
                 }
                 if (ControlManager.PressedDown(ControlManager.ActiveMenuIndex))
                 {
-                    m_iIndex2 += 1;
+                    m_iSelectedServer += 1;
                     // Selection wraps around the list in both directions.
-                    if (m_iIndex2 >= m_joinSprites.Count)
-                        m_iIndex2 = 0;
+                    if (m_iSelectedServer >= m_joinSprites.Count)
+                        m_iSelectedServer = 0;
                 }
                 else if (ControlManager.PressedUp(ControlManager.ActiveMenuIndex))
                 {
-                    m_iIndex2--;
-                    if (m_iIndex2 < 0)
-                        m_iIndex2 = m_joinSprites.Count - 1;
+                    m_iSelectedServer--;
+                    if (m_iSelectedServer < 0)
+                        m_iSelectedServer = m_joinSprites.Count - 1;
                 }
                 if (ControlManager.PressedActivate(ControlManager.ActiveMenuIndex))
                 {
-                    if (NetworkHandler.JoinSession(m_iIndex2))
+                    if (NetworkHandler.JoinSession(m_iSelectedServer))
                     {
                         ScreenStorage.PopScreen("");
                         // The next screen depends on the joined session's state: a lobby screen if
@@ -163,7 +163,7 @@ namespace Screens
         public override void Update(TimeTracker gameTime)
         {
             m_pieceDrawer.Update(gameTime);
-            m_menu1.Update(gameTime);
+            m_menu.Update(gameTime);
             // Network updates run every frame while this screen is up, so invites are seen here.
             NetworkHandler.Update(gameTime, true);
 
@@ -189,12 +189,12 @@ namespace Screens
             // m_connectionSprites and m_joinTexts stay the same length and share indices with
             // NetworkHandler's session list.
             NetworkHandler.PollAvailableSessions();
-            int num = NetworkHandler.NumAvailableSessions();
+            int sessionCount = NetworkHandler.NumAvailableSessions();
             m_joinSprites = new List<SpriteInstance>();
             m_connectionSprites = new List<SpriteInstance>();
             m_joinTexts = new List<string>();
-            m_iIndex2 = 0;
-            for (int x = 0; x < num; x++)
+            m_iSelectedServer = 0;
+            for (int x = 0; x < sessionCount; x++)
             {
                 m_joinSprites.Add(TextureContainer.GetSprite("images/buttonTex", new Vector2(), 100));
                 m_joinSprites.Last<SpriteInstance>().FlatColor = true;
@@ -206,7 +206,7 @@ namespace Screens
             }
 
             // With no sessions the browser stays closed and the message is drawn under the menu.
-            if (num == 0)
+            if (sessionCount == 0)
                 m_errorMsg = "No Servers Found";
             else
                 m_bIsBrowsingServers = true;

@@ -18,7 +18,7 @@ namespace Screens
         private List<AvatarHandler> m_playerAvatars;
         private int timer = 0;
 
-        private string m_waiting1 = "Waiting for host to pass active level";
+        private string m_waitingText = "Waiting for host to pass active level";
 
         public LIVEJoinInProgress(World sim, RandomPieceDrawer pieceDrawer) : base(false,false,false)
         {
@@ -37,7 +37,7 @@ namespace Screens
         public override void Draw(TimeTracker gameTime)
         {
             m_pieceDrawer.Draw(gameTime);
-            SceneRenderer.DrawStringCentered(fonts.menuFont, m_waiting1, SceneRenderer.GetCameraPosition(), Color.Black, 100.0f);
+            SceneRenderer.DrawStringCentered(fonts.menuFont, m_waitingText, SceneRenderer.GetCameraPosition(), Color.Black, 100.0f);
         }
 
         public override void HandleInput(TimeTracker gameTime)

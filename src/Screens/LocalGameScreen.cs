@@ -112,8 +112,8 @@ namespace Screens
         /// <summary>
         /// The view matrix for the instances.
         /// </summary>
-        Matrix m_viewMatrix2,m_projMatrix2;
-        Vector3 m_camPos2;
+        Matrix m_instanceViewMatrix,m_instanceProjMatrix;
+        Vector3 m_instanceCamPos;
 
         /// <summary>
         /// A list of the score labels
@@ -147,7 +147,7 @@ namespace Screens
             // Setup
             CylinderPrimitive quadroCylinder = new CylinderPrimitive(sim.Game.GraphicsDevice, .2f, 1.0f);
 
-            m_instanceHandler = new ShapeInstanceHandler((byte)0, quadroCylinder);
+            m_instanceHandler = new ShapeInstanceHandler(0, quadroCylinder);
             m_instanceHandler.Color = new Color(250,224,100,100);
 
             m_instanceHandler.InstancedTargetName = "HardwareInstancedTargets";
@@ -158,17 +158,17 @@ namespace Screens
             // makes the M44 entry of shape i equal to 1 + i.
             for (int i = 0; i < 4; i++)
             {
-                m_instanceHandler.AddRegisteredShape(Matrix.CreateTranslation((float)(-3+6*(i/2)), -3.0f, -2+2.4f*(i%2)) + plotTransform);
+                m_instanceHandler.AddRegisteredShape(Matrix.CreateTranslation(-3+6*(i/2), -3.0f, -2+2.4f*(i%2)) + plotTransform);
                 plotTransform.M44 += 1.0f;
             }
 
 
-            m_projMatrix2 = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, SceneRenderer.GetScreenDim().X / SceneRenderer.GetScreenDim().Y, 0.1f, 10000.0f);
-            m_camPos2 =new Vector3(0,7,0);
+            m_instanceProjMatrix = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, SceneRenderer.GetScreenDim().X / SceneRenderer.GetScreenDim().Y, 0.1f, 10000.0f);
+            m_instanceCamPos =new Vector3(0,7,0);
             // This camera looks straight down from y = 7 at the origin. Forward is used as the up
             // vector because Up would be parallel to the view direction, which CreateLookAt cannot
             // use.
-            m_viewMatrix2 = Matrix.CreateLookAt(m_camPos2, new Vector3(0, 0, 0), Vector3.Forward);
+            m_instanceViewMatrix = Matrix.CreateLookAt(m_instanceCamPos, new Vector3(0, 0, 0), Vector3.Forward);
 
 
 
@@ -194,7 +194,7 @@ namespace Screens
 
             RandomGen.Init();
 
-            levelCode = RandomGen.GetRandInt(0, 100000);
+            levelCode = RandomGen.GetRandInt(0, GameScreen.MAX_LEVELID);
             // A negative levelNum means no fixed level, so the randomly drawn code is kept.
             if (levelNum >= 0)
                 levelCode = levelNum;
@@ -267,7 +267,7 @@ namespace Screens
         {
 
             GeometricPrimitive.UpdateGlow(gameTime);
-            m_instanceHandler.Draw(m_viewMatrix2, m_projMatrix2, m_camPos2);
+            m_instanceHandler.Draw(m_instanceViewMatrix, m_instanceProjMatrix, m_instanceCamPos);
 
             m_bg.Draw(gameTime);
 
@@ -402,8 +402,7 @@ namespace Screens
             {
                 int oldCode = levelCode;
 
-                bool res= Int32.TryParse(applicatorInfo, out levelCode);
-                if (!res)
+                if (!Int32.TryParse(applicatorInfo, out levelCode))
                     levelCode = oldCode;
                 m_curCodeText = "Current Level Code: " + levelCode;
 

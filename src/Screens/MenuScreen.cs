@@ -27,8 +27,8 @@ namespace Screens
         World m_sim;
         RandomPieceDrawer m_pieceDrawer;
         SpriteInstance m_bg;
-        SpriteInstance m_spr;
-        SpriteInstance m_spr2;
+        SpriteInstance m_promptButton;
+        SpriteInstance m_titleBar;
         SoundEffect m_selected;
         public MenuScreen(World world)
             : base(false, false, false)
@@ -40,10 +40,10 @@ namespace Screens
             m_bg = TextureContainer.GetSprite("images/menuBg", SceneRenderer.GetCameraPosition(), 0);
             m_bg.SurfaceScale = SceneRenderer.GetScreenDim() * .9f;
             m_bg.FlatColor = true;
-            m_spr = TextureContainer.GetSprite("images/buttonTex", SceneRenderer.GetCameraPosition() + new Vector2(0,100), 11);
-            m_spr.FlatColor = true;
-            m_spr2 = TextureContainer.GetSprite("images/titleBar", SceneRenderer.GetCameraPosition() - new Vector2(0, 100), 10);
-            m_spr2.FlatColor = true;
+            m_promptButton = TextureContainer.GetSprite("images/buttonTex", SceneRenderer.GetCameraPosition() + new Vector2(0,100), 11);
+            m_promptButton.FlatColor = true;
+            m_titleBar = TextureContainer.GetSprite("images/titleBar", SceneRenderer.GetCameraPosition() - new Vector2(0, 100), 10);
+            m_titleBar.FlatColor = true;
             m_selected = SoundManager.GetSoundEffect("sounds/selected");
         }
 
@@ -55,8 +55,8 @@ namespace Screens
                 m_menuItems.Draw(gameTime);
             else
             {
-                m_spr2.Draw(gameTime);
-                m_spr.Draw(gameTime);
+                m_titleBar.Draw(gameTime);
+                m_promptButton.Draw(gameTime);
                 SceneRenderer.DrawStringCentered(fonts.SmallFont, "Press A to begin", SceneRenderer.GetCameraPosition()+new Vector2(0,100), Color.Black, 100);
                 
             }

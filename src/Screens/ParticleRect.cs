@@ -22,10 +22,10 @@ namespace Screens
         /// <param name="r">The regtangle to place the particle effect around</param>
         /// <param name="numEmitters">The number of emitters to use</param>
         /// <param name="spawnRate">The rate at which to spawn particles</param>
-        /// <param name="speed1">The min speed</param>
-        /// <param name="speed2">The max speed</param>
+        /// <param name="minSpeed">The min speed</param>
+        /// <param name="maxSpeed">The max speed</param>
         /// <param name="depth">The depth</param>
-        public ParticleRect(Rectangle r,int numEmitters,int spawnRate,float speed1,float speed2,float depth)
+        public ParticleRect(Rectangle r,int numEmitters,int spawnRate,float minSpeed,float maxSpeed,float depth)
         {
             // Emitters are spaced evenly around the perimeter: along the top edge left to right,
             // down the right edge, along the bottom right to left, then up the left edge. For
@@ -41,30 +41,30 @@ namespace Screens
             {
                 // Emitter i sits i / numEmitters of the way around, so the last one stops one
                 // spacing short of the first. A numEmitters of zero creates no emitters.
-                float pararam=((float)i/numEmitters)*perimiter;
+                float distanceAlongPerimeter=((float)i/numEmitters)*perimiter;
 
                 float angle = 0;
                 Vector2 startPos =new Vector2();
 
 
-                if (pararam < r.Width)
+                if (distanceAlongPerimeter < r.Width)
                 {
-                    startPos = new Vector2(r.Left + pararam, r.Top);
+                    startPos = new Vector2(r.Left + distanceAlongPerimeter, r.Top);
                    
                 }
-                else if (pararam < r.Width + r.Height)
+                else if (distanceAlongPerimeter < r.Width + r.Height)
                 {
-                    startPos = new Vector2(r.Right, r.Top + pararam - r.Width);
+                    startPos = new Vector2(r.Right, r.Top + distanceAlongPerimeter - r.Width);
                    
                 }
-                else if (pararam < r.Width + r.Height + r.Width)
+                else if (distanceAlongPerimeter < r.Width + r.Height + r.Width)
                 {
-                    startPos = new Vector2(r.Right-(pararam - r.Width-r.Height), r.Bottom);
+                    startPos = new Vector2(r.Right-(distanceAlongPerimeter - r.Width-r.Height), r.Bottom);
                    
                 }
                 else
                 {
-                    startPos = new Vector2(r.Left, r.Bottom - (pararam-r.Width-r.Height-r.Width));
+                    startPos = new Vector2(r.Left, r.Bottom - (distanceAlongPerimeter-r.Width-r.Height-r.Width));
                    
                 }
 
@@ -74,7 +74,7 @@ namespace Screens
                 // Y is negated so the angle is taken with Y pointing up rather than screen-down.
                 // Adding π turns the centre-to-point angle by half a turn.
                 vBase.Y=-vBase.Y;
-                angle = VectorTools.GetAngleFromVector(vBase)+3.1415927f;
+                angle = VectorTools.GetAngleFromVector(vBase)+MathHelper.Pi;
 
 
 
@@ -88,7 +88,7 @@ namespace Screens
 
 
 
-                m_emitters.Add(new ParticleEmitter(img, startPos, depth, true, true, Color.Red, Color.Yellow, Color.Red, Color.Yellow, new Vector2(0, 200), -0.1f, new Vector2(), 300, 1000, speed1, speed2, (float)angle, 1.5f, new Vector2(), 10, 60, 100, 0, spawnRate));
+                m_emitters.Add(new ParticleEmitter(img, startPos, depth, true, true, Color.Red, Color.Yellow, Color.Red, Color.Yellow, new Vector2(0, 200), -0.1f, new Vector2(), 300, 1000, minSpeed, maxSpeed, angle, 1.5f, new Vector2(), 10, 60, 100, 0, spawnRate));
             }
         }
 

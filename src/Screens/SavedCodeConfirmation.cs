@@ -39,8 +39,7 @@ namespace Screens
       /// </summary>
       public bool SaveCode(int codeToSave)
       {
-         bool wasAdded = AvatarFreeFall.SaveManager.AddFavorite(codeToSave);
-         return wasAdded;
+         return AvatarFreeFall.SaveManager.AddFavorite(codeToSave);
       }
 
       public override void Draw(TimeTracker gameTime)
