@@ -21,7 +21,7 @@ namespace SelectionMenus
         /// </summary>
         private World m_sim;
 
-        private String profileHelper;
+        private String profileText;
 
         /// <summary>
         /// Networked games offer only resume and exit. Restart, new track and purchase are
@@ -56,7 +56,7 @@ namespace SelectionMenus
 
             Profilehelper.GenerateOutput();
 
-            profileHelper = Profilehelper.GetOutput();
+            profileText = Profilehelper.GetOutput();
 
         }
 
@@ -64,7 +64,7 @@ namespace SelectionMenus
         {
             base.Draw(gameTime);
 
-            SceneRenderer.DrawString(fonts.Banger,profileHelper,new Vector2(0,-200),Color.Black,100);
+            SceneRenderer.DrawString(fonts.Banger,profileText,new Vector2(0,-200),Color.Black,100);
 
         }
 

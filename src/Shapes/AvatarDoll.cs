@@ -329,7 +329,7 @@ namespace Shapes
             Box b;
 
             float space = 0.4f;
-            float width = 2.0f;
+            float headSize = 2.0f;
 
 
             // Torso and leg segment lengths are measured along Y, and arm lengths along X, between
@@ -380,7 +380,7 @@ namespace Shapes
             ents.Add(b);
 
 
-            Box bodyLow = b;
+            Box jointParent = b;
 
             bodyLower = b;
 
@@ -390,7 +390,7 @@ namespace Shapes
             ents.Add(b);
 
 
-            Box upperLegLeft = b;
+            Box jointChild = b;
 
             leftLegUpper = b;
 
@@ -401,7 +401,7 @@ namespace Shapes
             Vector3 posbot = (pos + new Vector3(-hipSize, -(hipHeight + 0.5f) / 2, 0));
 
 
-            BaseJointController c = new BaseJointController(m_world, bodyLow, upperLegLeft, postop, posbot);
+            BaseJointController c = new BaseJointController(m_world, jointParent, jointChild, postop, posbot);
             c.Tension = 1300;
             m_motors.Add(c);
 
@@ -415,17 +415,16 @@ namespace Shapes
             leftLegLower = b;
 
 
-            // bodyLow and upperLegLeft are reused as the parent and child of each joint in the
-            // chain, not just for the left leg.
-            bodyLow = upperLegLeft;
+            // jointParent and jointChild are reused for each joint in the chain.
+            jointParent = jointChild;
 
-            upperLegLeft = b;
+            jointChild = b;
 
-            postop = (bodyLow.Position + new Vector3(0, -(legUpperHeight - 0.5f) / 2, 0));
-            posbot = (bodyLow.Position + new Vector3(0, -(legUpperHeight + 0.5f) / 2, 0));
+            postop = (jointParent.Position + new Vector3(0, -(legUpperHeight - 0.5f) / 2, 0));
+            posbot = (jointParent.Position + new Vector3(0, -(legUpperHeight + 0.5f) / 2, 0));
 
 
-            c = new BaseJointController(m_world, bodyLow, upperLegLeft, postop, posbot);
+            c = new BaseJointController(m_world, jointParent, jointChild, postop, posbot);
             c.Tension = 1300;
             m_motors.Add(c);
 
@@ -437,15 +436,15 @@ namespace Shapes
 
             leftFoot = b;
 
-            bodyLow = upperLegLeft;
+            jointParent = jointChild;
 
-            upperLegLeft = b;
+            jointChild = b;
 
-            postop = (bodyLow.Position + new Vector3(0, -(legLowerHeight - 0.15f) / 2, 0));
-            posbot = (bodyLow.Position + new Vector3(0, -(legLowerHeight + 0.15f) / 2, 0));
+            postop = (jointParent.Position + new Vector3(0, -(legLowerHeight - 0.15f) / 2, 0));
+            posbot = (jointParent.Position + new Vector3(0, -(legLowerHeight + 0.15f) / 2, 0));
 
 
-            c = new BaseJointController(m_world, bodyLow, upperLegLeft, postop, posbot);
+            c = new BaseJointController(m_world, jointParent, jointChild, postop, posbot);
             c.Tension = 1300;
             m_motors.Add(c);
 
@@ -457,8 +456,8 @@ namespace Shapes
 
 
             // The right leg hangs from the lower torso again, which is entity 0.
-            bodyLow = (Box)ents[0];
-            upperLegLeft = b;
+            jointParent = (Box)ents[0];
+            jointChild = b;
 
             rightLegUpper = b;
 
@@ -467,7 +466,7 @@ namespace Shapes
             posbot = (pos + new Vector3(hipSize, -(hipHeight + 0.5f) / 2, 0));
 
 
-            c = new BaseJointController(m_world, bodyLow, upperLegLeft, postop, posbot);
+            c = new BaseJointController(m_world, jointParent, jointChild, postop, posbot);
             c.Tension = 1300;
             m_motors.Add(c);
 
@@ -482,15 +481,15 @@ namespace Shapes
             rightLegLower = b;
 
 
-            bodyLow = upperLegLeft;
+            jointParent = jointChild;
 
-            upperLegLeft = b;
+            jointChild = b;
 
-            postop = (bodyLow.Position + new Vector3(0, -(legUpperHeight - 0.5f) / 2, 0));
-            posbot = (bodyLow.Position + new Vector3(0, -(legUpperHeight + 0.5f) / 2, 0));
+            postop = (jointParent.Position + new Vector3(0, -(legUpperHeight - 0.5f) / 2, 0));
+            posbot = (jointParent.Position + new Vector3(0, -(legUpperHeight + 0.5f) / 2, 0));
 
 
-            c = new BaseJointController(m_world, bodyLow, upperLegLeft, postop, posbot);
+            c = new BaseJointController(m_world, jointParent, jointChild, postop, posbot);
             c.Tension = 1300;
             m_motors.Add(c);
 
@@ -500,15 +499,15 @@ namespace Shapes
             m_world.Space.Add(b);
             ents.Add(b);
 
-            bodyLow = upperLegLeft;
+            jointParent = jointChild;
 
-            upperLegLeft = b;
+            jointChild = b;
 
-            postop = (bodyLow.Position + new Vector3(0, -(legLowerHeight - 0.15f) / 2, 0));
-            posbot = (bodyLow.Position + new Vector3(0, -(legLowerHeight + 0.15f) / 2, 0));
+            postop = (jointParent.Position + new Vector3(0, -(legLowerHeight - 0.15f) / 2, 0));
+            posbot = (jointParent.Position + new Vector3(0, -(legLowerHeight + 0.15f) / 2, 0));
 
 
-            c = new BaseJointController(m_world, bodyLow, upperLegLeft, postop, posbot);
+            c = new BaseJointController(m_world, jointParent, jointChild, postop, posbot);
             c.Tension = 1300;
             rightFoot = b;
 
@@ -527,13 +526,13 @@ namespace Shapes
 
             bodyMid = b;
 
-            bodyLow = (Box)ents[0];
-            upperLegLeft = b;
+            jointParent = (Box)ents[0];
+            jointChild = b;
 
             postop = (pos + new Vector3(0, (hipHeight - 0.5f) / 2, 0));
             posbot = (pos + new Vector3(0, (hipHeight + 0.5f) / 2, 0));
 
-            c = new BaseJointController(m_world, bodyLow, upperLegLeft, postop, posbot);
+            c = new BaseJointController(m_world, jointParent, jointChild, postop, posbot);
             c.Tension = 1300;
             m_motors.Add(c);
 
@@ -546,37 +545,37 @@ namespace Shapes
             ents.Add(b);
 
             // The head and both shoulders are placed relative to the upper torso's centre.
-            Vector3 headPos = b.Position;
+            Vector3 upperTorsoPos = b.Position;
 
             bodyUpper = b;
 
-            bodyLow = upperLegLeft;
+            jointParent = jointChild;
 
-            upperLegLeft = b;
+            jointChild = b;
 
-            postop = (bodyLow.Position + new Vector3(0, (bodyMidHeight - 0.5f) / 2, 0));
-            posbot = (bodyLow.Position + new Vector3(0, (bodyMidHeight + 0.5f) / 2, 0));
+            postop = (jointParent.Position + new Vector3(0, (bodyMidHeight - 0.5f) / 2, 0));
+            posbot = (jointParent.Position + new Vector3(0, (bodyMidHeight + 0.5f) / 2, 0));
 
-            c = new BaseJointController(m_world, bodyLow, upperLegLeft, postop, posbot);
+            c = new BaseJointController(m_world, jointParent, jointChild, postop, posbot);
             c.Tension = 1300;
             m_motors.Add(c);
 
 
-            b = new Box(headPos + new Vector3(0, bodyUpperHeight / 2 + width /2 + 0.2f, 0), width, width, width, 10);
+            b = new Box(upperTorsoPos + new Vector3(0, bodyUpperHeight / 2 + headSize /2 + 0.2f, 0), headSize, headSize, headSize, 10);
 
             m_world.Space.Add(b);
             ents.Add(b);
 
             head = b;
 
-            bodyLow = upperLegLeft;
+            jointParent = jointChild;
 
-            upperLegLeft = b;
+            jointChild = b;
 
-            postop = (headPos + new Vector3(0, (bodyUpperHeight - 0.5f) / 2, 0));
-            posbot = (headPos + new Vector3(0, (bodyUpperHeight + 0.5f) / 2, 0));
+            postop = (upperTorsoPos + new Vector3(0, (bodyUpperHeight - 0.5f) / 2, 0));
+            posbot = (upperTorsoPos + new Vector3(0, (bodyUpperHeight + 0.5f) / 2, 0));
 
-            c = new BaseJointController(m_world, bodyLow, upperLegLeft, postop, posbot);
+            c = new BaseJointController(m_world, jointParent, jointChild, postop, posbot);
             c.Tension = 1300;
             m_motors.Add(c);
 
@@ -586,23 +585,23 @@ namespace Shapes
             
             //arms
 
-            Box torsoUpper = bodyLow;
+            Box torsoUpper = jointParent;
             
             // The arms stick out sideways from the upper torso, so their boxes are long in X. The
             // shoulder height is set by neckHeight below the top of the torso box.
-            b = new Box(headPos + new Vector3(-(shoulderWidth + armUpperHeight) / 2, -bodyUpperHeight / 2 + neckHeight, 0), armUpperHeight - 0.2f, space, space, 10);
+            b = new Box(upperTorsoPos + new Vector3(-(shoulderWidth + armUpperHeight) / 2, -bodyUpperHeight / 2 + neckHeight, 0), armUpperHeight - 0.2f, space, space, 10);
 
             m_world.Space.Add(b);
             ents.Add(b);
 
             leftArmUpper = b;
 
-            upperLegLeft = b;
+            jointChild = b;
 
-            postop = (headPos + new Vector3(-(shoulderWidth - 0.5f) / 2, -bodyUpperHeight / 2 + neckHeight, 0));
-            posbot = (headPos + new Vector3(-(shoulderWidth + 0.5f) / 2, -bodyUpperHeight / 2 + neckHeight, 0));
+            postop = (upperTorsoPos + new Vector3(-(shoulderWidth - 0.5f) / 2, -bodyUpperHeight / 2 + neckHeight, 0));
+            posbot = (upperTorsoPos + new Vector3(-(shoulderWidth + 0.5f) / 2, -bodyUpperHeight / 2 + neckHeight, 0));
 
-            c = new BaseJointController(m_world, bodyLow, upperLegLeft, postop, posbot);
+            c = new BaseJointController(m_world, jointParent, jointChild, postop, posbot);
             c.Tension = 1300;
             m_motors.Add(c);
 
@@ -615,38 +614,37 @@ namespace Shapes
             leftArmLower = b;
 
 
-            bodyLow = upperLegLeft;
+            jointParent = jointChild;
 
-            upperLegLeft = b;
+            jointChild = b;
 
-            postop = (bodyLow.Position + new Vector3(-(armUpperHeight - 0.5f) / 2, 0, 0));
-            posbot = (bodyLow.Position + new Vector3(-(armUpperHeight + 0.5f) / 2, 0, 0));
+            postop = (jointParent.Position + new Vector3(-(armUpperHeight - 0.5f) / 2, 0, 0));
+            posbot = (jointParent.Position + new Vector3(-(armUpperHeight + 0.5f) / 2, 0, 0));
 
 
-            c = new BaseJointController(m_world, bodyLow, upperLegLeft, postop, posbot);
+            c = new BaseJointController(m_world, jointParent, jointChild, postop, posbot);
             c.Tension = 1300;
             m_motors.Add(c);
 
 
             //other
 
-            b = new Box(headPos + new Vector3((shoulderWidth + armUpperHeight) / 2, -bodyUpperHeight / 2 + neckHeight, 0), armUpperHeight - 0.2f, space, space, 10);
+            b = new Box(upperTorsoPos + new Vector3((shoulderWidth + armUpperHeight) / 2, -bodyUpperHeight / 2 + neckHeight, 0), armUpperHeight - 0.2f, space, space, 10);
 
             m_world.Space.Add(b);
             ents.Add(b);
 
 
-            // The right arm attaches to the upper torso, saved in torsoUpper before the left arm
-            // chain reused bodyLow.
-            bodyLow = torsoUpper;
-            upperLegLeft = b;
+            // The right arm attaches to the upper torso, saved in torsoUpper.
+            jointParent = torsoUpper;
+            jointChild = b;
 
             rightArmUpper = b;
 
-            postop = (headPos + new Vector3((shoulderWidth - 0.5f) / 2, -bodyUpperHeight / 2 + neckHeight, 0));
-            posbot = (headPos + new Vector3((shoulderWidth + 0.5f) / 2, -bodyUpperHeight / 2 + neckHeight, 0));
+            postop = (upperTorsoPos + new Vector3((shoulderWidth - 0.5f) / 2, -bodyUpperHeight / 2 + neckHeight, 0));
+            posbot = (upperTorsoPos + new Vector3((shoulderWidth + 0.5f) / 2, -bodyUpperHeight / 2 + neckHeight, 0));
 
-            c = new BaseJointController(m_world, bodyLow, upperLegLeft, postop, posbot);
+            c = new BaseJointController(m_world, jointParent, jointChild, postop, posbot);
             m_motors.Add(c);
 
 
@@ -659,15 +657,15 @@ namespace Shapes
             rightArmLower = b;
 
 
-            bodyLow = upperLegLeft;
+            jointParent = jointChild;
 
-            upperLegLeft = b;
+            jointChild = b;
 
-            postop = (bodyLow.Position + new Vector3((armUpperHeight - 0.5f) / 2, 0, 0));
-            posbot = (bodyLow.Position + new Vector3((armUpperHeight + 0.5f) / 2, 0, 0));
+            postop = (jointParent.Position + new Vector3((armUpperHeight - 0.5f) / 2, 0, 0));
+            posbot = (jointParent.Position + new Vector3((armUpperHeight + 0.5f) / 2, 0, 0));
 
 
-            c = new BaseJointController(m_world, bodyLow, upperLegLeft, postop, posbot);
+            c = new BaseJointController(m_world, jointParent, jointChild, postop, posbot);
             c.Tension = 1300;
             m_motors.Add(c);
 
@@ -889,7 +887,7 @@ namespace Shapes
                     m_entities[i] == this.bodyMid ||
                     m_entities[i] == this.bodyUpper)
                 {
-                    float amt = (float)m_entities.Count/3.0f;
+                    float amt = m_entities.Count/3.0f;
                     m_entities[i].ApplyImpulse(m_entities[i].Position, Vector3.Down * f * amt);
                 }
             }

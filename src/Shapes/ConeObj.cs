@@ -15,10 +15,10 @@ namespace Shapes
         {
             // Height comes before radius here as well, the reverse of the constructor's parameter
             // order.
-            var cyl = new Cone(pos, height, radius, 10.0f);
-            m_entities.Add(cyl);
-            sim.Space.Add(cyl);
-            AddShapeToRender(cyl,sim);
+            var cone = new Cone(pos, height, radius, 10.0f);
+            m_entities.Add(cone);
+            sim.Space.Add(cone);
+            AddShapeToRender(cone,sim);
             m_cone = new ConePrimitive(sim.Game.GraphicsDevice);
 
             ScalesX = true;

@@ -34,10 +34,10 @@ namespace Shapes
         {
             // The capsule's length and radius come straight from the arguments, and 10f is its
             // mass.
-            Capsule w = new Capsule(pos, length, radius, 10f); 
-            m_entities.Add(w);
-            sim.Space.Add(w);
-            AddShapeToRender(w, sim);
+            Capsule capsule = new Capsule(pos, length, radius, 10f); 
+            m_entities.Add(capsule);
+            sim.Space.Add(capsule);
+            AddShapeToRender(capsule, sim);
             m_pill = new PillPrimitive(sim.Game.GraphicsDevice);
 
             ScalesX = true;

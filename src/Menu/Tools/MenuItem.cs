@@ -78,43 +78,43 @@ namespace Menu.Tools
         {
             if (!m_camLock)
             {
-                Vector3 brutalHorzVel = m_player.GetDefaultPart().LinearVelocity;
+                Vector3 horizVel = m_player.GetDefaultPart().LinearVelocity;
                 // Only horizontal speed is damped, so falling is never slowed here.
-                brutalHorzVel.Y = 0;
+                horizVel.Y = 0;
                 Vector2 leftStick = m_player.GetLeftStick();
 
-                float stillRun = -3000;
+                float brakingImpulse = -3000;
 
                 /**
                  * Damping of the player's horizontal motion.
                  * Above a certain speed a full counter impulse is applied,
                  * within a lower band of speeds a reduced one.
                  **/
-                if (brutalHorzVel.LengthSquared() > 10)
+                if (horizVel.LengthSquared() > 10)
                 {
                     // Above squared speed 10 a full braking push of 3000 per second is applied
                     // against the horizontal direction.
-                    m_player.ApplyDirectionalVelocity(gameTime.FractionOfSecond * stillRun * Vector3.Normalize(brutalHorzVel));
+                    m_player.ApplyDirectionalVelocity(gameTime.FractionOfSecond * brakingImpulse * Vector3.Normalize(horizVel));
                 }
-                else if (brutalHorzVel.LengthSquared() < 5 && brutalHorzVel.LengthSquared() > .5)
+                else if (horizVel.LengthSquared() < 5 && horizVel.LengthSquared() > .5)
                 {
                     // Soft band between 0.5 and 5: e.g. squared speed 2.4 gives (2.4-0.4)/10 =
                     // 0.2, squared 0.04, so braking is 120 per second. Between 5 and 10 no braking
                     // is applied.
-                    float frac = (brutalHorzVel.LengthSquared() - .4f) / 10;
+                    float frac = (horizVel.LengthSquared() - .4f) / 10;
                     frac *= frac;
-                    m_player.ApplyDirectionalVelocity(gameTime.FractionOfSecond * stillRun * frac * Vector3.Normalize(brutalHorzVel));
+                    m_player.ApplyDirectionalVelocity(gameTime.FractionOfSecond * brakingImpulse * frac * Vector3.Normalize(horizVel));
                 }
                 /**
                  * If the player is curled, slow down the impulse by 50 percent.
                  **/
-                float burkSlow = 1;
+                float curlSlowFactor = 1;
                 if (m_player.GetCurled())
                 {
-                    burkSlow = .5f;
+                    curlSlowFactor = .5f;
                 }
                 // Stick X maps to world X and stick Y to world Z, at up to 5000 per second.
-                m_player.ApplyDirectionalVelocity(burkSlow * new Vector3(leftStick.X, 0, leftStick.Y) * gameTime.FractionOfSecond * 5000);
+                m_player.ApplyDirectionalVelocity(curlSlowFactor * new Vector3(leftStick.X, 0, leftStick.Y) * gameTime.FractionOfSecond * 5000);
                 /**
                  * Add a rumble in controller if the player is curled
                  **/
