@@ -105,9 +105,9 @@ namespace SpawnStrategies
                     Vector3 corePos = points[pathPosition] * (1 - lerp) + points[pathPosition + 1] * lerp; //core Position, position imbetween wide path as determined by heightPosition
 
                     // One to three obstacles are placed around each height step.
-                    float minDistance = RandomGen.GetRandInt(1, 4);
+                    float obstacleCount = RandomGen.GetRandInt(1, 4);
                     //blocking structures
-                    for (int x = 0; x < minDistance; x++)
+                    for (int x = 0; x < obstacleCount; x++)
                     {
                         float dist = RandomGen.GetRand(minCoreRadius, maxCoreRadius);
                         float angle = RandomGen.GetRand(0f, MathHelper.TwoPi);

@@ -97,7 +97,7 @@ namespace SpawnStrategies
                     obstacles.Add(new Obstacle(handler, e, screen.World.Space));
                     // Each obstacle turns a further 45 degrees, so eight obstacles make one full
                     // turn.
-                    theta += (float)(MathHelper.Pi / 4);
+                    theta += MathHelper.Pi / 4;
                 }
             }
         }

@@ -156,26 +156,25 @@ namespace SpawnStrategies
 
                 // Fraction of the way down the segment; e.g. Y 100 to 80 at height 95 gives 0.25.
                 // Equal segment heights would divide by zero.
-                float lastNdx = (widePath[currentPointNdx].Y - curHeightPos) / (widePath[currentPointNdx].Y - widePath[currentPointNdx + 1].Y);
-                Vector3 newCorePoint = widePath[currentPointNdx] * (1.0f - lastNdx) + widePath[currentPointNdx + 1] * (lastNdx);
+                float lerp = (widePath[currentPointNdx].Y - curHeightPos) / (widePath[currentPointNdx].Y - widePath[currentPointNdx + 1].Y);
+                Vector3 newCorePoint = widePath[currentPointNdx] * (1.0f - lerp) + widePath[currentPointNdx + 1] * (lerp);
 
 
                 platePoints.Add(newCorePoint + GetNextPlateOffset(newCorePoint));
                 obstacleplatePoints.Add(platePoints.Last());
-                float size = 10.0f;
-                // Offset or wide-break plates get size 50 instead of 10 so they are easier to
-                // reach.
+                float scoreVal = 10.0f;
+                // Offset or wide-break plates are worth 50 instead of 10.
                 if (m_DistanceFromCore.LengthSquared() > .5f)
                 {
-                    size = 50.0f;
+                    scoreVal = 50.0f;
                 }
                 else if (m_bWideBreaks == true)
                 {
-                    size = 50.0f;
+                    scoreVal = 50.0f;
                 }
 
                 // The index is read before advancing, so the tone matches this plate's cycle slot.
-                targets.Add(new GameplayComponents.Target(sim, screen.GetTargetInstanceHandler(), platePoints.Last(), m_tones[m_iSpawnPatternIndex], size, 5.0f));
+                targets.Add(new GameplayComponents.Target(sim, screen.GetTargetInstanceHandler(), platePoints.Last(), m_tones[m_iSpawnPatternIndex], scoreVal, 5.0f));
 
 
                 IterateNextPlate();

@@ -104,7 +104,7 @@ namespace SpawnStrategies
             List<GameplayComponents.Target> targets, World sim, List<GameplayComponents.Obstacle> obstacles, Screens.GameScreen screen)
         {
             List<Vector3> obstacleplatePoints = new List<Vector3>();
-            List<float> vecWallSizes = new List<float>();
+            List<float> vecWallScores = new List<float>();
           //generate corepoints
             int currentPointNdx = 0;
 
@@ -120,38 +120,38 @@ namespace SpawnStrategies
                     ++currentPointNdx;
                 }
 
-                float lastNdx = (widePath[currentPointNdx].Y - curHeightPos) / (widePath[currentPointNdx].Y - widePath[currentPointNdx + 1].Y);
-                Vector3 newCorePoint = widePath[currentPointNdx] * (1.0f - lastNdx) + widePath[currentPointNdx + 1] * (lastNdx);
+                float lerp = (widePath[currentPointNdx].Y - curHeightPos) / (widePath[currentPointNdx].Y - widePath[currentPointNdx + 1].Y);
+                Vector3 newCorePoint = widePath[currentPointNdx] * (1.0f - lerp) + widePath[currentPointNdx + 1] * (lerp);
 
 
                 platePoints.Add(newCorePoint + GetNextPlateOffset(newCorePoint));
                 obstacleplatePoints.Add(platePoints.Last());
 
-                // The last slot builds the wall: a size pool of one entry per cell, first entry
+                // The last slot builds the wall: a score pool of one entry per cell, first entry
                 // 100 and the rest 10 or 25.
                 if (this.m_iSpawnPatternIndex == (this.m_spawnPatternDistances.Count - 1))
                 {
-                    vecWallSizes.Clear();
-                    vecWallSizes.Add(100.0f);
+                    vecWallScores.Clear();
+                    vecWallScores.Add(100.0f);
 
                     for (int iWallIter = 1; iWallIter < (m_wallDim * 2 + 1) * (m_wallDim * 2 + 1); ++iWallIter)
                     {
                         if (RandomGen.GetRand(0.0f, 1.0f) < .5f)
                         {
-                            vecWallSizes.Add(10.0f);
+                            vecWallScores.Add(10.0f);
 
                         }
                         else
                         {
 
-                            vecWallSizes.Add(25.0f);
+                            vecWallScores.Add(25.0f);
                         }
                     }
 
 
                
-                    // Each outer cell draws and removes a random size, so after the loop exactly
-                    // one size remains for the center cell.
+                    // Each outer cell draws and removes a random score, so after the loop exactly
+                    // one score remains for the center cell.
                     for (int i = -m_wallDim; i <= m_wallDim; ++i)
                     {
                         for (int j = -m_wallDim; j <= m_wallDim; ++j)
@@ -159,19 +159,19 @@ namespace SpawnStrategies
                             if (i == 0 && j == 0)
                                 continue;
                         
-                            int index = RandomGen.GetRandInt(0, vecWallSizes.Count);
+                            int index = RandomGen.GetRandInt(0, vecWallScores.Count);
                         
-                            targets.Add(new GameplayComponents.Target(sim, screen.GetTargetInstanceHandler(), platePoints.Last() + m_wallPieceDist * new Vector3(i, 0, j), m_tones[m_iSpawnPatternIndex], vecWallSizes[index], 5.0f));
+                            targets.Add(new GameplayComponents.Target(sim, screen.GetTargetInstanceHandler(), platePoints.Last() + m_wallPieceDist * new Vector3(i, 0, j), m_tones[m_iSpawnPatternIndex], vecWallScores[index], 5.0f));
                         
-                            vecWallSizes.RemoveAt(index);
+                            vecWallScores.RemoveAt(index);
                         }
                     }
                 
 
 
-                    // The center plate takes the last remaining size, which can be the 100 entry
+                    // The center plate takes the last remaining score, which can be the 100 entry
                     // or a smaller one.
-                    targets.Add(new GameplayComponents.Target(sim, screen.GetTargetInstanceHandler(), platePoints.Last(), m_tones[m_iSpawnPatternIndex], vecWallSizes[0], 5.0f));
+                    targets.Add(new GameplayComponents.Target(sim, screen.GetTargetInstanceHandler(), platePoints.Last(), m_tones[m_iSpawnPatternIndex], vecWallScores[0], 5.0f));
 
 
                 }

@@ -79,7 +79,7 @@ namespace SpawnStrategies
             GeometricPrimitive prim = GeneratePrim(shapeType, screen.World.Game, m_Scales.X, m_Scales.Y, m_Scales.Z);
 
             // One primitive and one handler are shared by every obstacle in the path.
-            ShapeInstanceHandler handler = new ShapeInstanceHandler((byte)0, prim);
+            ShapeInstanceHandler handler = new ShapeInstanceHandler(0, prim);
             handler.Color = GameplayComponents.ColorScapes.GetColor();
 
             float ringRadius = 200f;
@@ -100,10 +100,8 @@ namespace SpawnStrategies
                 for (int ii = 0; ii < 8; ++ii)
                 {
 
-                    float sin = (float)(ringRadius * Math.Sin(angle)); 
-
                     Entity new_entity = GenerateEntity(shapeType, screen.World, ringOrigin + new Vector3(
-                        sin,
+                        (float)(ringRadius * Math.Sin(angle)),
                         0f,
                         (float)(ringRadius * Math.Cos(angle))
                     ), m_Scales.X, m_Scales.Y, m_Scales.Z);

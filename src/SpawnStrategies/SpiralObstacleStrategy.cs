@@ -98,7 +98,7 @@ namespace SpawnStrategies
                 // One primitive and one instance handler are shared by every obstacle in this
                 // pass, so they all look alike.
                 Primitives3D.GeometricPrimitive prim = GeneratePrim( shapeType, screen.World.Game, m_Scales.X, m_Scales.Y, m_Scales.Z);
-                ShapeInstanceHandler instance = new ShapeInstanceHandler((byte)0, prim);
+                ShapeInstanceHandler instance = new ShapeInstanceHandler(0, prim);
                 instance.Color = GameplayComponents.ColorScapes.GetColor();
 
                 // A single distance from the path is used for the whole pass.

@@ -152,8 +152,7 @@ namespace SpawnStrategies
         /// <returns>Height</returns>
         private float GetNextPlateHeight()
         {
-            float distance = m_spawnPatternDistances[m_iSpawnPatternIndex];
-            return distance;
+            return m_spawnPatternDistances[m_iSpawnPatternIndex];
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace SpawnStrategies
             List<GameplayComponents.Target> targets, AvatarFreeFall.World sim, List<GameplayComponents.Obstacle> obstacles,
             Screens.GameScreen screen)
         {
-            List<int> type = new List<int>();
+            List<int> scores = new List<int>();
             List<Vector3> corePathPoints = new List<Vector3>();
 
             int wideSearchIndex = 0;
@@ -83,7 +83,7 @@ namespace SpawnStrategies
                 // Tones repeat in a cycle by plate index.
                 float tone = m_tones[(corePathPoints.Count - 1) % m_tones.Count];
 
-                type.Add(50);
+                scores.Add(50);
                 --m_iCountdown;
                 if (m_iCountdown < 0)
                 {
@@ -91,14 +91,14 @@ namespace SpawnStrategies
                     // that is 9. The ring around the plate takes (2d + 1)^2 - 1 of them at random,
                     // removing each as it goes. The single value left, which need not be the 100,
                     // goes to the centre target below.
-                    type.Clear();
-                    type.Add(100);
+                    scores.Clear();
+                    scores.Add(100);
                     for (int i = 1; i < (m_wallDim * 2 + 1) * (m_wallDim * 2 + 1); ++i)
                     {
                         if (RandomGen.GetRand(0.0f, 1.0f) < 0.5f)
-                            type.Add(10);
+                            scores.Add(10);
                         else
-                            type.Add(25);
+                            scores.Add(25);
                     }
 
                     m_iCountdown = m_iCountdownStart;
@@ -108,15 +108,15 @@ namespace SpawnStrategies
                         {
                             if (i != 0 || j != 0)
                             {
-                                int randIndex = RandomGen.GetRandInt(0, type.Count);
+                                int randIndex = RandomGen.GetRandInt(0, scores.Count);
                                 targets.Add(new GameplayComponents.Target(
                                     sim,
                                     screen.GetTargetInstanceHandler(),
                                     platePoints.Last() + new Vector3(i * m_wallPieceDist, 0.0f, j * m_wallPieceDist),
                                     tone,
-                                    type[randIndex],
+                                    scores[randIndex],
                                     5.0f));
-                                type.RemoveAt(randIndex);
+                                scores.RemoveAt(randIndex);
                             }
                         }
                     }
@@ -127,12 +127,12 @@ namespace SpawnStrategies
                     screen.GetTargetInstanceHandler(),
                     platePoints.Last(),
                     tone,
-                    type[0],
+                    scores[0],
                     5.0f));
               
                 // Clearing here means the next plate starts from a single 50 unless it becomes a
                 // wall.
-                type.Clear();
+                scores.Clear();
                 currHeight -= GetNextPlateHeight();
             }
 
@@ -143,8 +143,7 @@ namespace SpawnStrategies
 
         private float GetNextPlateHeight()
         {
-            float nextPlateHeight = RandomGen.GetRand(m_minDistanceBetween, m_maxDistanceBetween);
-            return nextPlateHeight;
+            return RandomGen.GetRand(m_minDistanceBetween, m_maxDistanceBetween);
         }
 
         private Vector3 GetNextPlateOffset(Vector3 corePos)

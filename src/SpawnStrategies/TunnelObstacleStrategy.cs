@@ -64,7 +64,7 @@ namespace SpawnStrategies
                 GeometricPrimitive rend = GeneratePrim(shapeType, screen.World.Game, m_Scales.X, m_Scales.Y, m_Scales.Z);
                 // A single primitive and render instance are shared by every obstacle on this
                 // path.
-                ShapeInstanceHandler inst = new ShapeInstanceHandler((byte)0, rend);
+                ShapeInstanceHandler inst = new ShapeInstanceHandler(0, rend);
                 inst.Color = ColorScapes.GetColor();
                 float radius = RandomGen.GetRand(minCoreRadius, maxCoreRadius);
                 while (y > points.Last().Y)

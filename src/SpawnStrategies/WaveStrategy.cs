@@ -36,7 +36,7 @@ namespace SpawnStrategies
             m_fStartAngle = RandomGen.GetRand( 0, MathHelper.Pi * 2 );
             
             // Roughly one level in five uses wide breaks. These give 170-unit plate gaps and
-            // 50-unit target tolerance instead of 50 and 10.
+            // targets worth 50, instead of 50 and 10.
             m_bWideBreaks = RandomGen.GetRand( 0, 1 ) < 0.2f;
             m_fDistanceFromCore = RandomGen.GetRand( 40.0F, 70.0F );
             m_fSpinSpeed = RandomGen.GetRand( -.2f, .2f );
@@ -81,12 +81,12 @@ namespace SpawnStrategies
                 platePoints.Add(lerpedPos + GetNextPlateOffset(lerpedPos));
                 smallPath.Add(platePoints.Last());
 
-                float tolerance = 10.0f;
+                float scoreVal = 10.0f;
                 if( m_bWideBreaks )
-                    tolerance = 50.0f;
+                    scoreVal = 50.0f;
 
                 // Tones cycle by plate index. With 8 tones, the ninth plate reuses the first tone.
-                targets.Add(new Target(sim, screen.GetTargetInstanceHandler(), platePoints.Last(), m_tones[m_iSpawnIndex % m_tones.Count], tolerance, 5.0f));
+                targets.Add(new Target(sim, screen.GetTargetInstanceHandler(), platePoints.Last(), m_tones[m_iSpawnIndex % m_tones.Count], scoreVal, 5.0f));
                 IterateNextPlate();
 
                 y -= GetNextPlateHeight();
@@ -145,11 +145,11 @@ namespace SpawnStrategies
 
         private Vector3 GetNextPlateOffset(Vector3 corePos)
         {
-            float val = m_fStartAngle + m_iSpawnIndex * m_fSpinSpeed;
+            float angle = m_fStartAngle + m_iSpawnIndex * m_fSpinSpeed;
             // The offset swings along a direction that turns by m_fSpinSpeed per plate. Its length
             // is sin(index * bounce) * distance, and a negative sine flips it to the other side.
             // Index 0 gives no offset. Bounce 0.5, distance 50 and index 3 give about 49.9.
-            return (float)System.Math.Sin(m_iSpawnIndex * m_fBounceSpeed) * m_fDistanceFromCore * new Vector3((float)System.Math.Sin(val), 0, (float)System.Math.Cos(val));
+            return (float)System.Math.Sin(m_iSpawnIndex * m_fBounceSpeed) * m_fDistanceFromCore * new Vector3((float)System.Math.Sin(angle), 0, (float)System.Math.Cos(angle));
         }
 
         private void IterateNextPlate()

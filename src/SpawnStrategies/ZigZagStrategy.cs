@@ -43,10 +43,9 @@ namespace SpawnStrategies
 
             List<Vector3> holePath = new List<Vector3>();
 
-            // Named the other way round: the first argument to GetRand here is 100 and the second
-            // 200, so each gap is between 100 and 200.
-            float maxSpace = 100; 
-            float minSpace = 200; 
+            // Each gap is between 100 and 200.
+            float minSpace = 100; 
+            float maxSpace = 200; 
             float minDeviation = 20; 
             float maxDeviation = 40; 
             // Targets along the deviated path are spaced evenly by this one value; wide breaks
@@ -60,7 +59,7 @@ namespace SpawnStrategies
             
             int pathPosition = 0; //index into widePath
             float heightPosition = startHeight; //where we are along the path
-            heightPosition -= RandomGen.GetRand(maxSpace, minSpace); // spacing from top
+            heightPosition -= RandomGen.GetRand(minSpace, maxSpace); // spacing from top
             while (heightPosition > endHeight)
             {
                 while (pathPosition < widePath.Count - 2 && widePath[pathPosition + 1].Y > heightPosition) //go until heightPosition is located at the right spot in widepath, i.e. between pathPosition and pathPosition+1
@@ -78,7 +77,7 @@ namespace SpawnStrategies
                 // Each sample is pushed 20..40 units sideways in a random direction, giving the
                 // zig-zag.
                 sideDevPath.Add(corePos + (dist * new Vector3((float)Math.Sin(angle), 0, (float)Math.Cos(angle))));
-                heightPosition -= RandomGen.GetRand(maxSpace, minSpace); // spacing from top
+                heightPosition -= RandomGen.GetRand(minSpace, maxSpace); // spacing from top
             }
 
             if (sideDevPath.Count > 1)
@@ -102,12 +101,12 @@ namespace SpawnStrategies
                     platePoints.Add(corePos);
                     holePath.Add(platePoints.Last());
 
-                    float mult = 10;
+                    float scoreVal = 10;
                     if (m_bWideBreaks)
-                        mult = 50;
+                        scoreVal = 50;
 
                     // The modulo lets the tone list repeat when there are more targets than tones.
-                    targets.Add(new Target(sim, screen.GetTargetInstanceHandler(), platePoints.Last(), m_tones[(holePath.Count - 1) % m_tones.Count], mult, 5));
+                    targets.Add(new Target(sim, screen.GetTargetInstanceHandler(), platePoints.Last(), m_tones[(holePath.Count - 1) % m_tones.Count], scoreVal, 5));
 
                     heightPosition -= randSideSpace;
                 }
