@@ -19,8 +19,8 @@ namespace Screens
         List<SpriteInstance> m_buttons;
         List<string> m_text;
 
-        List<SpriteInstance> m_actionButtons;
-        List<string> m_actionTexts;
+        List<SpriteInstance> m_lowerButtons;
+        List<string> m_lowerTexts;
 
         // m_bIsFirstSel == true: select an int
         // m_bIsFirstSel == false: could be "0", "confirm", or "cancel"
@@ -50,9 +50,9 @@ namespace Screens
             m_bg.FlatColor = true;
 
             m_text = new List<string>();
-            m_actionTexts = new List<string>();
+            m_lowerTexts = new List<string>();
             m_buttons = new List<SpriteInstance>();
-            m_actionButtons = new List<SpriteInstance>();
+            m_lowerButtons = new List<SpriteInstance>();
 
             m_selected = SoundManager.GetSoundEffect("sounds/selected");
             m_click1 = SoundManager.GetSoundEffect("sounds/click2");
@@ -74,24 +74,24 @@ namespace Screens
             {
                 // The extra buttons continue the same column below the grid, at rows 3-5: y 120,
                 // 190, 260.
-                m_actionButtons.Add(TextureContainer.GetSprite("images/buttonTex", new Vector2(0, -90 + 70 * (3 + i)), 100));
+                m_lowerButtons.Add(TextureContainer.GetSprite("images/buttonTex", new Vector2(0, -90 + 70 * (3 + i)), 100));
                 if (i == 0)
                 {
-                    m_actionButtons[i].SurfaceScale = new Vector2(80, 80);
+                    m_lowerButtons[i].SurfaceScale = new Vector2(80, 80);
                 }
                 else
                 {
                     // Confirm and Cancel keep the sprite's own scale shrunk to 80%, not the fixed
                     // 80x80 of the digits.
-                    m_actionButtons[i].SurfaceScale *= new Vector2(.8f, .8f);
+                    m_lowerButtons[i].SurfaceScale *= new Vector2(.8f, .8f);
                 }
 
-                m_actionButtons[i].FlatColor = true;
+                m_lowerButtons[i].FlatColor = true;
             }
 
-            m_actionTexts.Add("0");
-            m_actionTexts.Add("Confirm");
-            m_actionTexts.Add("Cancel");
+            m_lowerTexts.Add("0");
+            m_lowerTexts.Add("Confirm");
+            m_lowerTexts.Add("Cancel");
         }
 
         public override void Draw(TimeTracker gameTime)
@@ -118,20 +118,20 @@ namespace Screens
             }
 
             //  Buttons for zero/confirm/cancel
-            for (int i = 0; i < m_actionButtons.Count; i++)
+            for (int i = 0; i < m_lowerButtons.Count; i++)
             {
                 if (!m_bIsFirstSel && m_iSecondSel == i)
                 {
-                    m_actionButtons[i].Color = Color.Lime;
+                    m_lowerButtons[i].Color = Color.Lime;
                 }
                 else
                 {
-                    m_actionButtons[i].Color = Color.White;
+                    m_lowerButtons[i].Color = Color.White;
                 }
 
-                m_actionButtons[i].Draw(gameTime);
-                SceneRenderer.DrawStringCentered(fonts.veraSerifBold, m_actionTexts[i],
-                    m_actionButtons[i].Position, Color.Black, 200.0f);
+                m_lowerButtons[i].Draw(gameTime);
+                SceneRenderer.DrawStringCentered(fonts.veraSerifBold, m_lowerTexts[i],
+                    m_lowerButtons[i].Position, Color.Black, 200.0f);
             }
 
             // The background is drawn after the buttons, so visible layering depends on the depth
